@@ -1,0 +1,12 @@
+namespace SELRITRO.Core.Models
+{
+	/// <summary>
+	/// Subscription lengths on offer, from longest to shortest.
+	/// </summary>
+	public enum ProductType
+	{
+		Year,
+		ThreeMonths,
+		Monthly
+	}
+}

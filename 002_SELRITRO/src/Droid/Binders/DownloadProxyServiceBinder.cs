@@ -1,0 +1,22 @@
+using Android.OS;
+
+namespace SELRITRO.Droid.Binders
+{
+	/// <summary>
+	/// Hands bound clients the DownloadProxy given at construction so they can call it directly.
+	/// </summary>
+	public class DownloadProxyServiceBinder : Binder
+	{
+        readonly DownloadProxy _service;
+
+        public DownloadProxyServiceBinder(DownloadProxy service)
+        {
+            _service = service;
+        }
+
+        public DownloadProxy GetService()
+        {
+            return _service;
+        }
+    }
+}
