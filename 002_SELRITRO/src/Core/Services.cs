@@ -15,7 +15,6 @@ using System.Xml.Serialization;
 using Android.OS;
 using Newtonsoft.Json;
 using SELRITRO.Core.Models;
-using SELRITRO.Droid;
 
 namespace SELRITRO.Core
 {
@@ -30,7 +29,7 @@ namespace SELRITRO.Core
 				("ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789-_")
 						.ToCharArray();
 
-		public WelveVia App;
+		public Droid.WelveVia App;
 		private static int _userId = -1;
 		private static string _udid;
 		private readonly string _locale = string.Format("{0}_{1}", CultureInfo.CurrentCulture.Name, RegionInfo.CurrentRegion.Name);

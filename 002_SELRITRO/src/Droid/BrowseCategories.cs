@@ -8,7 +8,6 @@ using Android.Webkit;
 using Android.Widget;
 using SELRITRO.Core.Models;
 using SELRITRO.Droid.Adapters;
-using WebService = SELRITRO.Droid.Helpers.WebService;
 
 namespace SELRITRO.Droid {
     /// <summary>

@@ -8,7 +8,6 @@ using Android.Content;
 using Android.Text.Method;
 using Android.Views.InputMethods;
 using SELRITRO.Core;
-using SELRITRO.Core.Services;
 using SELRITRO.Droid.DAL;
 
 namespace SELRITRO.Droid
@@ -23,7 +22,7 @@ namespace SELRITRO.Droid
 			base.OnCreate(bundle);
 			Window.SetFormat(Format.Rgba8888);
 			Window.AddFlags(WindowManagerFlags.Dither);
-			this.SetupMenu(Resource.Menu.menu1, SlidingMenu);
+			this.SetupMenu(Resource.Layout.EmailUs, SlidingMenu);
 			BindSharedUI();
 
 			// Captured once here and used later by the click handler, so the send uses this user's

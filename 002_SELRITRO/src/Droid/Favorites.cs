@@ -7,7 +7,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using SELRITRO.Core.Models;
-using SELRITRO.Core.Services;
 using SELRITRO.Droid.Adapters;
 
 namespace SELRITRO.Droid
@@ -22,7 +21,7 @@ namespace SELRITRO.Droid
 			base.OnCreate(bundle);
 			Window.SetFormat(Format.Rgba8888);
 			Window.AddFlags(WindowManagerFlags.Dither);
-			this.SetupMenu(Resource.Menu.menu1, SlidingMenu);
+			this.SetupMenu(Resource.Layout.Favorites, SlidingMenu);
 			BindSharedUI();
 
 			using (var title = FindViewById<TextView>(Resource.Id.titleBar))

@@ -23,7 +23,7 @@ namespace SELRITRO.Droid
 			base.OnCreate(bundle);
 			Window.SetFormat(Format.Rgba8888);
 			Window.AddFlags(WindowManagerFlags.Dither);
-			this.SetupMenu(Resource.Menu.menu1, SlidingMenu);
+			this.SetupMenu(Resource.Layout.History, SlidingMenu);
 			BindSharedUI();
 
 			using (var title = FindViewById<TextView>(Resource.Id.titleBar))

@@ -30,6 +30,6 @@ namespace SELRITRO.Droid
 		/// <summary>
 		/// Builds the billing library's Product from these fields for purchase calls.
 		/// </summary>
-		Product ToXamarinProduct();
+		Xamarin.InAppBilling.Product ToXamarinProduct();
 	}
 }

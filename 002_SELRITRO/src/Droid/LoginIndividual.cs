@@ -43,7 +43,7 @@ namespace SELRITRO.Droid
 			var LoginIndividual = FindViewById<Button> (Resource.Id.btnLogin);
 			var BackButton = FindViewById<ImageView>(Resource.Id.bttnBack);
 
-			_loginHelper = new RegistrationLoginHelpers(app.Services, this.Resources.GetString(Resource.String.ServiceUrl));
+			_loginHelper = new RegistrationLoginHelpers(app.Services, this.Resources.GetString(Resource.String.emailPasswordErrorMessage));
 
 			// The dialog is created once and hidden, so the login click can show it and either
 			// helper handler can hide it.
@@ -144,7 +144,7 @@ namespace SELRITRO.Droid
 					return;
 				}
 
-				if (!this.isValidEmailFormat(txtEmail.Text))
+				if (!EmailValidator.Validate(txtEmail.Text))
 				{
 					var alert = new AlertDialog.Builder(this);
 					alert.SetMessage(this.Resources.GetString(Resource.String.emailFormatMessage));
@@ -207,59 +207,6 @@ namespace SELRITRO.Droid
 		void OnCloseWebView(object sender, EventArgs eventArgs)
 		{
 			_webviewDialog.Dismiss ();
-		}
-
-		bool invalid = false;
-		private bool isValidEmailFormat(string strIn)
-		{
-			if (String.IsNullOrEmpty(strIn))
-				return false;
-			
-			// Use IdnMapping class to convert Unicode domain names.
-			try
-			{
-				// A match that runs past 200 ms counts as an invalid address rather than an error.
-				strIn = Regex.Replace(strIn, @"(@)(.+)$", this.DomainMapper, RegexOptions.None, TimeSpan.FromMilliseconds(200));
-			}
-			catch (RegexMatchTimeoutException)
-			{
-				return false;
-			}
-			
-			// DomainMapper cannot make Replace fail, so it sets invalid when a domain cannot be
-			// converted to ASCII, and the flag is checked here once Replace returns.
-			if (invalid)
-				return false;
-			
-			// Return true if strIn is in valid e-mail format.
-			try
-			{
-				// As with the domain mapping, a timeout here makes the address invalid.
-				return Regex.IsMatch(strIn, @"^(?("")("".+?(?<!\\)""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z])@))" +
-				                     @"(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-\w]*[0-9a-z]*\.)+[a-z0-9][\-a-z0-9]{0,22}[a-z0-9]))$",
-				                     RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));
-			}
-			catch (RegexMatchTimeoutException)
-			{
-				return false;
-			}
-		}
-		
-		private string DomainMapper(Match match)
-		{
-			// IdnMapping class with default property values.
-			IdnMapping idn = new IdnMapping();
-			
-			string domainName = match.Groups[2].Value;
-			try
-			{
-				domainName = idn.GetAscii(domainName);
-			}
-			catch (ArgumentException)
-			{
-				invalid = true;
-			}
-			return match.Groups[1].Value + domainName;
 		}
 	}
 }

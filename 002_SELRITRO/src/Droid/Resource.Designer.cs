@@ -619,8 +619,6 @@ namespace SELRITRO.Droid {
 			global::SlidingMenuSharp.Resource.Styleable.SlidingMenu_touchModeBehind = global::SELRITRO.Droid.Resource.Styleable.SlidingMenu_touchModeBehind;
 			global::SlidingMenuSharp.Resource.Styleable.SlidingMenu_viewAbove = global::SELRITRO.Droid.Resource.Styleable.SlidingMenu_viewAbove;
 			global::SlidingMenuSharp.Resource.Styleable.SlidingMenu_viewBehind = global::SELRITRO.Droid.Resource.Styleable.SlidingMenu_viewBehind;
-			global::SQLite.Resource.String.ApplicationName = global::SELRITRO.Droid.Resource.String.ApplicationName;
-			global::SQLite.Resource.String.Hello = global::SELRITRO.Droid.Resource.String.Hello;
 			global::Xamarin.InAppBilling.Resource.String.library_name = global::SELRITRO.Droid.Resource.String.library_name;
 		}
 		

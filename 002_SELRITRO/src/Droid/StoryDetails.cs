@@ -100,7 +100,7 @@ namespace SELRITRO.Droid
             Window.AddFlags(WindowManagerFlags.Dither);                        
             
             // Add the menu to the page
-            this.SetupMenu(Resource.Layout.Menu, SlidingMenu);
+            this.SetupMenu(Resource.Layout.StoryDetails, SlidingMenu);
             // The shared UI is bound after the menu is attached so it can refer to the menu.
             BindSharedUI();
             

@@ -12,6 +12,7 @@ using SELRITRO.Droid.AsyncCom;
 using SELRITRO.Droid.BroadcastReceivers;
 using SlidingMenuSharp;
 using SELRITRO.Droid.Services;
+using SELRITRO.Droid.Utils;
 using Android.Views.InputMethods;
 using SELRITRO.Droid.AsyncCom.Models;
 using SELRITRO.Droid.DAL;
@@ -788,7 +789,7 @@ namespace SELRITRO.Droid
 								StoryId = Story.Id,
 								EpisodeId = episode,
 								Offset = offset,
-								TotalListeningTime = DateTime.Now.Subtract(App.StartedPlaying.Value).Seconds,
+								TotalListeningTime = (int)DateTime.Now.Subtract(App.StartedPlaying.Value).TotalSeconds,
 								StudentId = studentId
 							});
 					}
@@ -834,7 +835,7 @@ namespace SELRITRO.Droid
 								StoryId = Story.Id,
 								EpisodeId = episode,
 								Offset = offset,
-								TotalListeningTime = DateTime.Now.Subtract(App.StartedPlaying.Value).Seconds,
+								TotalListeningTime = (int)DateTime.Now.Subtract(App.StartedPlaying.Value).TotalSeconds,
 								StudentId = studentId
 								});
 						}
@@ -1075,7 +1076,7 @@ namespace SELRITRO.Droid
                 // The displayed count goes up only the first time this user rates the title.
                 if (Story.MyRating == 0)
                 {
-                    _txtRatings.Text = string.Format("{0} Ratings", Story.RatingCount + 1);
+                    _txtRatings.Text = string.Format("{0} Ratings", Story.Ratings + 1);
                 }
                 Android.Widget.Toast.MakeText(this, GetString(Resource.String.RatingAcknowledgement), ToastLength.Long).Show();
             }

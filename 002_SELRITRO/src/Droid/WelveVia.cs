@@ -161,7 +161,7 @@ namespace SELRITRO.Droid
             {
                 // A missing User counts as expired. This makes Refresh and ReloadBookmarks treat a
                 // session that has not been initialised as having no subscription.
-                return (User == null || (User.State == (int)User.StateValue.Unsubscribed || User.State == (int)User.StateValue.Expired));
+                return (User == null || (User.State == (int)DAL.User.StateValue.Unsubscribed || User.State == (int)DAL.User.StateValue.Expired));
             }
         }
 
@@ -171,7 +171,7 @@ namespace SELRITRO.Droid
 
         public PlayList Favorites { get; set; }
 
-        public Bookmarks Bookmarks { get; set; }
+        public Core.Models.Bookmarks Bookmarks { get; set; }
 
         public bool IsBookmark { get; set; }
 
@@ -182,7 +182,7 @@ namespace SELRITRO.Droid
 
         public SearchAttributes SearchAttributes { get; set; }
 
-        public Services Services { get; set; }
+        public Core.Services Services { get; set; }
 
         public AsyncCom.AsyncActionsRepository AsyncActions { get; set; }
 
@@ -198,7 +198,7 @@ namespace SELRITRO.Droid
 
         public Story PlayingStory { get; set; }
 
-        public List<Product> Products { get; set; }
+        public List<Core.Models.Product> Products { get; set; }
 
         public List<CountryItem> Countries { get; set; }
 
@@ -270,7 +270,7 @@ namespace SELRITRO.Droid
             return true;
         }
 
-        public async Task<bool> ReloadBookmarks(Activity caller)
+        public async Task<bool> ReloadBookmarks(Activity caller = null)
         {
             if (Expired)
             {
@@ -295,7 +295,7 @@ namespace SELRITRO.Droid
 
             Bookmarks = await Services.GetBookmarks(userId);
             if (Bookmarks == null)
-                Bookmarks = new Bookmarks();
+                Bookmarks = new Core.Models.Bookmarks();
 
             return true;
         }
@@ -316,9 +316,9 @@ namespace SELRITRO.Droid
             // udid field but keep the earlier Services instance, even when they pass a different
             // udid.
             if (Services == null && !String.IsNullOrEmpty(udid))
-                Services = new Services(udid);
+                Services = new Core.Services(udid);
             else if (Services == null)
-                Services = new Services();
+                Services = new Core.Services();
         }
 
         private static readonly String LogTag = typeof(WelveVia).Name;

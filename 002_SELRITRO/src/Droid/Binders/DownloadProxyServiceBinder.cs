@@ -1,4 +1,5 @@
 using Android.OS;
+using SELRITRO.Droid.Utils;
 
 namespace SELRITRO.Droid.Binders
 {

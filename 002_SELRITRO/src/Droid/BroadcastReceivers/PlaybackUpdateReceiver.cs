@@ -10,7 +10,6 @@ using Android.Widget;
 using SELRITRO.Core.Models;
 using SELRITRO.Droid.AsyncCom.Models;
 using SELRITRO.Droid.DAL;
-using SELRITRO.Droid.Helpers;
 using SELRITRO.Droid.Services;
 using Intent = Android.Content.Intent;
 using static SELRITRO.Droid.Services.PlaybackService;
@@ -491,7 +490,7 @@ namespace SELRITRO.Droid.BroadcastReceivers {
                                     UserId = _activity.App.User.Id,
                                     StoryId = _activity.Story.Id,
                                     EpisodeId = episodeId,
-                                    Offset = _activity.getOffset(),
+                                    Offset = offset_2,
                                     TotalListeningTime =
                                         (int) DateTime.Now.Subtract(_activity.App.StartedPlaying.Value).TotalSeconds,
                                     StudentId = studentId

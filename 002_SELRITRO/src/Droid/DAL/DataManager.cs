@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.IO;
 using SQLite;
-using SELRITRO.Android;
 
 namespace SELRITRO.Droid.DAL
 {

@@ -24,5 +24,14 @@ namespace SELRITRO.Droid.DAL
         public DateTime LastUpdated { get; set; }
         public bool IsSchool { get; set; }
         public bool StudentBookmarks { get; set; }
+
+        /// <summary>
+        /// Values of State (a stored LicenseState) that count as having no subscription.
+        /// </summary>
+        public enum StateValue
+        {
+            Unsubscribed = (int)SELRITRO.Core.Models.LicenseState.TrialExpired,
+            Expired = (int)SELRITRO.Core.Models.LicenseState.ActiveExpired
+        }
     }
 }
