@@ -43,7 +43,7 @@ namespace SlidingMenuSharp
 			IsMenuShowing = true;
 		}
 
-		public void ShowContent ()
+		void ShowContent ()
 		{
 			IsMenuShowing = false;
 		}

@@ -77,11 +77,11 @@ namespace Android.App
 		public static Exception Crash { get; private set; }
 
 		// The device's storage folder: the app's Personal folder (under HOME); Launch makes sure it exists.
-		public static string Folder => Environment.GetFolderPath (Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify);
+		internal static string Folder => Environment.GetFolderPath (Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify);
 
-		public static string AndroidId => androidId.Value;
+		internal static string AndroidId => androidId.Value;
 
-		public static string WifiMacAddress => "02:00:00:00:00:00";
+		internal static string WifiMacAddress => "02:00:00:00:00:00";
 
 		// Starts the app as the launcher does: the [Application] class is created and its OnCreate run,
 		// then the [Activity(MainLauncher = true)] activity is started. A second call brings the app back to the screen.

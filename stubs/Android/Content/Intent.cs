@@ -32,11 +32,9 @@ namespace Android.Content
 		public string Action { get; private set; }
 
 		// The class this intent names (its component), or null.
-		public Type Component { get; private set; }
+		internal Type Component { get; private set; }
 
-		public ActivityFlags Flags { get; private set; }
-
-		public ICollection<string> Categories => _categories.AsReadOnly ();
+		internal ActivityFlags Flags { get; private set; }
 
 		public Intent SetAction (string action) { Action = action; return this; }
 
@@ -51,7 +49,7 @@ namespace Android.Content
 			return this;
 		}
 
-		public bool HasCategory (string category) => _categories.Contains (category);
+		internal bool HasCategory (string category) => _categories.Contains (category);
 
 		public Intent PutExtra (string name, string value) { _extras [name] = value; return this; }
 		public Intent PutExtra (string name, int value) { _extras [name] = value; return this; }
@@ -85,8 +83,6 @@ namespace Android.Content
 		readonly List<string> _actions = new List<string> ();
 
 		public IntentFilter (string action) { _actions.Add (action); }
-
-		public bool HasAction (string action) => _actions.Contains (action);
 
 		internal bool Matches (Intent intent) => intent?.Action != null && _actions.Contains (intent.Action);
 	}

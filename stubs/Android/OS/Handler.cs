@@ -12,8 +12,6 @@ namespace Android.OS
 			_looper = looper ?? throw new ArgumentNullException (nameof (looper));
 		}
 
-		public Looper Looper => _looper;
-
 		public virtual void HandleMessage (Message msg) { }
 
 		public Message ObtainMessage () => new Message { Target = this };
@@ -31,7 +29,7 @@ namespace Android.OS
 	{
 		public int Arg1 { get; set; }
 		public Java.Lang.Object Obj { get; set; }
-		public Handler Target { get; set; }
+		internal Handler Target { get; set; }
 	}
 
 	public class HandlerThread : Java.Lang.Object
