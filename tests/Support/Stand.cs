@@ -154,6 +154,20 @@ namespace SELRITRO.Tests
 			return Screen;
 		}
 
+		// The individual sign-in from the intro screen, as a user types it.
+		public string SignIn (string email, string password)
+		{
+			WaitFor ("=== RegistrtaionLogin ===");
+			Do ("tap btnSignIn");
+			Do ($"type txtEmail {email}");
+			Do ($"type txtEmailConfirm {email}");
+			Do ($"type txtPassword {password}");
+			Do ("tap btnLogin");
+			return WaitFor ("=== Main ===");
+		}
+
+		public string AndroidId => File.ReadAllText (Path.Combine (Folder, "Documents", ".android_id")).Trim ();
+
 		public void Dispose ()
 		{
 			try {
