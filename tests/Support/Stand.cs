@@ -39,6 +39,14 @@ namespace SELRITRO.Tests
 		public static string Built (string project, string dll) =>
 			Path.Combine (Root, project, "bin", new DirectoryInfo (AppContext.BaseDirectory).Parent.Name, "net10.0", dll);
 
+		// Points this process's own web calls (app code called directly by a test) at this server.
+		public Server Direct ()
+		{
+			WebRequest.DefaultWebProxy = new WebProxy (Url, true);
+			System.Net.Http.HttpClient.DefaultProxy = new WebProxy (Url, true);
+			return this;
+		}
+
 		public JsonElement State ()
 		{
 			var file = Path.Combine (stateDir, "state.json");
