@@ -251,6 +251,9 @@ namespace Android.Media
 			long? length = null;
 			HttpResponseMessage response = null;
 			if (source.StartsWith ("http://", StringComparison.OrdinalIgnoreCase) || source.StartsWith ("https://", StringComparison.OrdinalIgnoreCase)) {
+				// Without the device's network only the device itself (the app's local proxy) is reached.
+				if (!Android.App.AndroidDevice.IsNetworkOn && !new System.Uri (source).IsLoopback)
+					throw new HttpRequestException ("No network.");
 				response = await http.GetAsync (source, HttpCompletionOption.ResponseHeadersRead);
 				response.EnsureSuccessStatusCode ();
 				length = response.Content.Headers.ContentLength;
