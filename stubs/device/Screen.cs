@@ -88,6 +88,8 @@ namespace Device
 				text.Append (' ', 2 * depth).Append (name ?? "-").Append (' ').Append (view.GetType ().Name);
 				if (what != null)
 					text.Append (' ').Append (what);
+				if (view.LayoutParameters is ViewGroup.MarginLayoutParams margins && margins.LeftMargin != 0)
+					text.Append (" left ").Append (margins.LeftMargin);
 				if (hidden)
 					text.Append (" invisible");
 				text.AppendLine ();

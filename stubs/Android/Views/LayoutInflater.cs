@@ -128,6 +128,7 @@ namespace Android.Views
 				view.Clickable = Attr ("clickable") == "true";
 			if (Attr ("contentDescription") != null)
 				view.ContentDescription = Text (Attr ("contentDescription"));
+			view.AlignParentRight = Attr ("layout_alignParentRight") == "true";
 
 			if (view is TextView text) {
 				if (Attr ("inputType") != null)

@@ -95,12 +95,22 @@ namespace Android.Views
 			Animation = animation;
 		}
 
-		/// <summary>No layout is computed: every view reports the origin.</summary>
+		/// <summary>The screen's width in pixels. Only across is laid out, and views take no width: a view sits at
+		/// its parent's left edge plus its left margin, or, aligned right in a RelativeLayout, at the screen's right
+		/// edge (groups reach it). Every view reports the top of the screen.</summary>
+		internal const int ScreenWidth = 480;
+
+		/// <summary>android:layout_alignParentRight of the layout.</summary>
+		internal bool AlignParentRight { get; set; }
+
 		public void GetLocationOnScreen (int[] location)
 		{
-			location[0] = 0;
+			location[0] = ScreenX;
 			location[1] = 0;
 		}
+
+		int ScreenX => ParentGroup == null ? 0 : AlignParentRight && ParentGroup is Android.Widget.RelativeLayout ? ScreenWidth
+			: ParentGroup.ScreenX + ((LayoutParameters as ViewGroup.MarginLayoutParams)?.LeftMargin ?? 0);
 
 		/// <summary>The token of the window the view is in (one window here).</summary>
 		public Android.OS.IBinder WindowToken => windowToken ?? (windowToken = new Android.OS.Binder ());
