@@ -1112,6 +1112,10 @@ namespace SELRITRO.Droid
                     }
                     else
                     {
+                        // The dialog is created once; a changed student is shown on it here.
+                        if (_bookmarkLogedInDialog != null)
+                            _txtCurrentUser.Text = App.StudentLogin;
+
                         ShowDialog(6);
                     }
                 }
