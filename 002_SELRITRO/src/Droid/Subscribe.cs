@@ -51,8 +51,8 @@ namespace SELRITRO.Droid
 		protected async override void OnCreate(Bundle bundle)
 		{
 			_app = (WelveVia)this.Application;
-			bool online = await _app.CheckOnlineStatus(this);
 			base.OnCreate(bundle);
+			bool online = await _app.CheckOnlineStatus(this);
 
 			// Create your application here
 			this.Window.SetFormat (Android.Graphics.Format.Translucent);
