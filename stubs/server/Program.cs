@@ -36,13 +36,14 @@ int? QN(HttpRequest request, string key) { int value; return int.TryParse(Q(requ
 // E1: the service is up.
 app.MapGet("/StartupChecks.php", () => Xml(new XElement("result", A("startupOK", "true"))));
 
-// E2: the account this device is signed in to.
+// E2: the account this device is signed in to; once signed out, the device's own account (the one
+// the app made for it at start-up), so a logout reloads that account.
 app.MapGet("/LoadUserFromUDID.php", (HttpRequest r) =>
 {
 	lock (state)
 	{
 		int id;
-		var account = state.Devices.TryGetValue(Q(r, "udid"), out id) ? state.Account(id) : null;
+		var account = state.Devices.TryGetValue(Q(r, "udid"), out id) ? state.Account(id) : state.AccountByEmail(Q(r, "udid") + "@selritro.selritro");
 		return Xml(account == null ? UserMessage(null, "userNotFound") : User(account, State.Now));
 	}
 });
