@@ -73,16 +73,7 @@ namespace Android.App
 		public virtual View FindViewById (int id) => ContentView?.FindViewById (id);
 
 		// As in Xamarin, a view of another type is an invalid cast.
-		public T FindViewById<T> (int id) where T : View
-		{
-			var view = FindViewById (id);
-			if (view == null)
-				return null;
-			if (view is T typed)
-				return typed;
-			throw new InvalidCastException (string.Format ("The view {0} is a {1}, not a {2}.",
-				Android.Content.Res.AppResources.IdName (id) ?? id.ToString (), view.GetType ().Name, typeof (T).Name));
-		}
+		public T FindViewById<T> (int id) where T : View => View.As<T> (FindViewById (id), id);
 
 		public void Finish () => AndroidDevice.FinishActivity (this);
 

@@ -74,9 +74,10 @@ namespace Android.Views
 		}
 
 		/// <summary>As in Xamarin, a view of another type is an invalid cast.</summary>
-		public T FindViewById<T> (int id) where T : View
+		public T FindViewById<T> (int id) where T : View => As<T> (FindViewById (id), id);
+
+		internal static T As<T> (View view, int id) where T : View
 		{
-			var view = FindViewById (id);
 			if (view == null)
 				return null;
 			if (view is T typed)
