@@ -163,6 +163,12 @@ namespace SELRITRO.Tests
 			device.Do ("type advancedKeyword a");
 			Assert.Contains ("list ListView 50 rows", device.Do ("tap btnSearch"));
 			Assert.Contains ("list ListView 66 rows", device.Do ("scroll list 20"));
+			// Back from the player, the rerun search starts again at the first row and pages again.
+			device.Do ("pick list 40");
+			var again = device.Do ("back");
+			Assert.Contains ("list ListView 50 rows", again);
+			Assert.Contains ("[0] The Brave Little Lighthouse", again);
+			Assert.Contains ("list ListView 66 rows", device.Do ("scroll list 20"));
 
 			device.Do ("back");
 			device.Do ("type advancedKeyword zzzz");
@@ -209,16 +215,22 @@ namespace SELRITRO.Tests
 			device.Do ("pick list 4");
 			device.WaitFor ("ivPlayPause ImageView @btn_pause");
 			device.Do ("wait 3");
+			// A second story started straight after is measured from its own start.
+			device.Do ("back");
+			device.Do ("pick list 2");
+			device.WaitFor ("ivPlayPause ImageView @btn_pause");
+			device.Do ("wait 1");
 			for (var i = 0; i < 4; i++)
 				device.Do ("tap home_button");
-			Assert.Contains ("txtTitle TextView \"Desert Night Sounds\"", device.Do ("tap img_btnReturnToListen"));
+			Assert.Contains ("txtTitle TextView \"Poems for a Puddle\"", device.Do ("tap img_btnReturnToListen"));
 
 			device.Do ("tap home_button");
 			device.Do ("key menu");
 			var history = device.Do ("tap history_btn");
 			Assert.Contains ("noHistory TextView gone", history);
-			Assert.Contains ("[0] Desert Night Sounds", history);
-			Assert.Contains ("txtTitle TextView \"Desert Night Sounds\"", device.Do ("pick list 0"));
+			Assert.Contains ("[0] Poems for a Puddle", history);
+			Assert.Contains ("[1] Desert Night Sounds", history);
+			Assert.Contains ("txtTitle TextView \"Desert Night Sounds\"", device.Do ("pick list 1"));
 		}
 	}
 }

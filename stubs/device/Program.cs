@@ -71,11 +71,16 @@ namespace Device
 			case "screen":
 				return null;
 			case "tap":
+				int? nth = null;
+				if (Arg (2) != null)
+					nth = int.TryParse (Arg (2), out var n) ? n : -1;
+				if (nth < 0)
+					return "usage: tap <id> [<n>]";
 				// As a touch does, the tap goes to the view, or to the nearest clickable group around it.
 				return WithView<View> (Arg (1), (view, path) => {
 					var target = path.LastOrDefault (v => v.Clickable) ?? view;
 					return target.PerformClick () ? null : Arg (1) + " does nothing when tapped";
-				});
+				}, nth);
 			case "type":
 				var typed = Arg (2) ?? "";
 				return WithView<EditText> (Arg (1), field => { field.TypeText (typed); return null; });
@@ -138,8 +143,9 @@ namespace Device
 		static string WithView<T> (string id, Func<T, string> action) where T : View => WithView<T> (id, (view, path) => action (view));
 
 		// Finds the view named id (open dialog, then the activity's content, then its sliding menu) and acts on it
-		// on the main looper; the action also gets the views from the root down to it.
-		static string WithView<T> (string id, Func<T, List<View>, string> action) where T : View
+		// on the main looper; the action also gets the views from the root down to it. With nth, it is the nth view
+		// (from 0) with that id in the order the screen prints them.
+		static string WithView<T> (string id, Func<T, List<View>, string> action, int? nth = null) where T : View
 		{
 			if (id == null)
 				return "no view named";
@@ -148,11 +154,12 @@ namespace Device
 				if (activity == null)
 					return "no view " + id;
 				int value = AppResources.IdValue (id);
-				var path = PathTo (AndroidDevice.OpenDialog?.ContentView, value)
-					?? PathTo (activity.ContentView, value)
-					?? PathTo (Screen.MenuOf (activity)?.Menu, value);
+				var dialog = AndroidDevice.OpenDialog?.ContentView;
+				var menu = Screen.MenuOf (activity)?.Menu;
+				var roots = nth == null ? new[] { dialog, activity.ContentView, menu } : new[] { activity.ContentView, menu, dialog };
+				var path = roots.SelectMany (root => PathsTo (root, value)).ElementAtOrDefault (nth ?? 0);
 				if (path == null)
-					return "no view " + id;
+					return "no view " + id + (nth == null ? "" : " " + nth);
 				var view = path [path.Count - 1];
 				if (!(view is T typed))
 					return id + " is a " + view.GetType ().Name + ", not a " + typeof (T).Name;
@@ -162,22 +169,21 @@ namespace Device
 			});
 		}
 
-		// The views from root down to the first view with that id, or null.
-		static List<View> PathTo (View root, int id)
+		// The views from root down to each view with that id, in the order the screen prints them.
+		static IEnumerable<List<View>> PathsTo (View root, int id)
 		{
 			if (root == null)
-				return null;
-			if (root.Id == id)
-				return new List<View> { root };
+				yield break;
+			if (root.Id == id) {
+				yield return new List<View> { root };
+				yield break;
+			}
 			if (root is ViewGroup group)
-				for (int i = 0; i < group.ChildCount; i++) {
-					var path = PathTo (group.GetChildAt (i), id);
-					if (path != null) {
+				for (int i = 0; i < group.ChildCount; i++)
+					foreach (var path in PathsTo (group.GetChildAt (i), id)) {
 						path.Insert (0, root);
-						return path;
+						yield return path;
 					}
-				}
-			return null;
 		}
 
 		// Runs the action on the main looper (as the user's touch would) and returns its answer.

@@ -517,8 +517,10 @@ namespace SELRITRO.Droid
 			}
 
 			// Cleared before StoryMainScreen opens, on every call, whether or not playback was
-			// stopped above.
+			// stopped above; the usage baseline goes back to 0 so the new story is measured from
+			// its own start.
 			app.StartedPlaying = null;
+			app.LastPlaybackTime = 0;
 
 			var i = new Intent (activity, typeof(StoryMainScreen));
 			i.PutExtra ("StoryId", storyId); 

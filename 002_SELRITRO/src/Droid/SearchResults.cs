@@ -75,6 +75,7 @@ namespace SELRITRO.Droid
             // comes back to the front.
             searchType = Intent.GetStringExtra("type");
             term = Intent.GetStringExtra("term");
+            page = 0;
 
             try
             {
@@ -82,7 +83,7 @@ namespace SELRITRO.Droid
 
                 if (searchType == "quick")
                 {
-                    // On this first request page is still 0, so results start at the beginning.
+                    // Each rerun starts again from page 0, so results start at the beginning.
                     SearchResponse response = await app.Services.Search(app.User.Id, term, page, PageSize);
                     resultCount = response.Results.Count;
 
