@@ -72,10 +72,11 @@ namespace Device
 				return null;
 			case "tap":
 				int? nth = null;
-				if (Arg (2) != null)
-					nth = int.TryParse (Arg (2), out var n) ? n : -1;
-				if (nth < 0)
-					return "usage: tap <id> [<n>]";
+				if (Arg (2) != null) {
+					if (!int.TryParse (Arg (2), out var n) || n < 0)
+						return "usage: tap <id> [<n>]";
+					nth = n;
+				}
 				// As a touch does, the tap goes to the view, or to the nearest clickable group around it.
 				return WithView<View> (Arg (1), (view, path) => {
 					var target = path.LastOrDefault (v => v.Clickable) ?? view;
