@@ -76,6 +76,11 @@ namespace SELRITRO.Tests
 			device.Do ("tap ivNext");
 			screen = device.WaitFor ("/20000");
 			Assert.Contains ("SEGMENT 2/3", screen);
+			device.Do ("tap ivNext");
+			device.WaitFor ("/25000");
+			// Back on the second segment, the way to the first stays open.
+			Assert.Contains ("ivPrevious ImageView\n", device.Do ("tap ivPrevious"));
+			device.WaitFor ("/20000");
 			device.Do ("tap ivPrevious");
 			Assert.Contains ("SEGMENT 1/3", device.WaitFor ("/75000"));
 
@@ -167,6 +172,21 @@ namespace SELRITRO.Tests
 			Assert.Contains ("DeleteStoryButton", device.Do ("tap DeleteImage"));
 			Assert.Contains ("You have no favorites yet.", device.Do ("tap DeleteStoryButton"));
 			Until (() => favourites () == 0);
+
+			// A favourite added from another screen shows when the emptied list comes back.
+			device.Do ("key menu");
+			device.Do ("tap menu_category_btn");
+			device.Do ("pick list 0");
+			device.WaitFor ("=== BrowseCategoriesStations");
+			device.Do ("pick list 0");
+			device.WaitFor ("=== BrowseCategoriesStationTitles ===");
+			device.Do ("pick list 5");
+			device.WaitFor ("btnFavorites ImageView @favorite_empty");
+			device.Do ("tap btnFavorites");
+			device.WaitFor ("btnFavorites ImageView @favorite_full");
+			for (var i = 0; i < 4; i++)
+				device.Do ("back");
+			Assert.Contains ("list ListView 1 rows\n", device.WaitFor ("[0] The Clockmaker's Cat"));
 		}
 
 		[Fact]
@@ -271,19 +291,24 @@ namespace SELRITRO.Tests
 				db = Path.Combine (Environment.GetFolderPath (Environment.SpecialFolder.Personal), "async.db3");
 				return new WelveVia (IntPtr.Zero, JniHandleOwnership.DoNotTransfer) { Services = services };
 			});
-			Thread.Sleep (500); // the repository makes its table without waiting
 			Func<int, int> favourites = fid => Records ("Favourites", f => Has (f, "Uid", uid) && Has (f, "Fid", fid)).Length;
 			try {
 				foreach (var (type, fid) in new[] { ("AddFavorite", 101), ("AddFavorite", 999999), ("RemoveFavorite", 101), ("AddFavorite", 102) })
 					Assert.True (await app.AsyncActions.AddAction (new AsyncAction { Type = type, UserId = uid, StoryId = fid }));
-				Assert.True (await app.AsyncActions.AddAction (new AsyncAction { Type = "PostUsage", UserId = uid, StoryId = 102, EpisodeId = 1021, Offset = 4000, TotalListeningTime = 4 }));
+				Func<AsyncAction> usage = () => new AsyncAction { Type = "PostUsage", UserId = uid, StoryId = 102, EpisodeId = 1021, Offset = 4000, TotalListeningTime = 4 };
+				Assert.True (await app.AsyncActions.AddAction (usage ()));
+				// A repeat is queued once the newest matching row, not the oldest, is ten minutes old.
+				using (var old = new SQLite.SQLiteConnection (db, storeDateTimeAsTicks: false))
+					old.Execute ("UPDATE asyncAction SET Created = ? WHERE Type = 'PostUsage'", DateTime.UtcNow.AddMinutes (-11));
+				Assert.True (await app.AsyncActions.AddAction (usage ()));
+				Assert.True (await app.AsyncActions.AddAction (usage ()));
 
 				Thread.Sleep (2500);
 				Assert.Equal (0, favourites (102));
 				Assert.Empty (Records ("Usage", u => Has (u, "Uid", uid)));
 
 				app.IsConnected = true;
-				Until (() => Records ("Usage", u => Has (u, "Uid", uid)).Length == 1);
+				Until (() => Records ("Usage", u => Has (u, "Uid", uid)).Length == 2);
 				Assert.Equal (0, favourites (101));
 				Assert.Equal (1, favourites (102));
 			} finally {

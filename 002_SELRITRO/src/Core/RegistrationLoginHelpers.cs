@@ -201,8 +201,8 @@ namespace SELRITRO.Core
             // A null userId is sent to the service as 0.
             var user = await _services.LoginOrCreateNew(email, password, receiveNewsletter, userId ?? 0, null);
 
-            // When user is non-null, Result and Message are dereferenced without a null check, so
-            // a response missing either one throws here. The string matches are case-sensitive.
+            // Result and Message read as empty when the response lacks them (see User), so such a
+            // response falls through to the branches below. The string matches are case-sensitive.
             if (user != null && ((user.Result.Equals("no change") || user.Result.Equals("error")) || (user.Message.Contains("try again") || user.Message.Contains("error"))))
             {
                 OnShowErrorMessageHandler(user.Message);

@@ -85,7 +85,7 @@ namespace SELRITRO.Core
 
 		public async Task<bool> IsAppOnline(int userId)
 		{
-			var data = await GetResponse<StartupResponse>(String.Format("/StartupChecks.php?startup{0}&udid={1}", userId == 0 ? "" : String.Format("&uid={0}", userId), _udid));
+			var data = await GetResponse<StartupResponse>(String.Format("/StartupChecks.php?startup{0}&udid={1}", userId == 0 ? "" : String.Format("&uid={0}", userId), UDID));
 			_userId = userId;
 			var response = data;
 			return response.StartupOk;
@@ -195,14 +195,14 @@ namespace SELRITRO.Core
 
 		public async Task<bool> sendEmailValidation(string email, string uid)
 		{
-			var data = await ExecuteUrl(String.Format("/SendLoginEmail.php?email={0}&uid={1}", email, uid));
+			var data = await ExecuteUrl(String.Format("/SendLoginEmail.php?email={0}&uid={1}", Uri.EscapeDataString(email), uid));
             var response = data;
 			return response;
 		}
 
 		public async Task<bool> isValidatedAccount(string email)
 		{
-			var data = await ExecuteUrl(String.Format("/CheckValidation.php?email={0}", email));
+			var data = await ExecuteUrl(String.Format("/CheckValidation.php?email={0}", Uri.EscapeDataString(email)));
             var response = data;
 			return response;
 		}
@@ -253,7 +253,7 @@ namespace SELRITRO.Core
         public async Task<bool> UserExists(SchoolItem school, string id)
         {
             string response = await this.GetResponseString(string.Format("/DoesUserExist.php?email={0}", Uri.EscapeDataString(school.Email(id))));
-            return response.Contains(@"result=""Account exists!""");
+            return response != null && response.Contains(@"result=""Account exists!""");
         }
 
 		public async Task<StationList> GetStationList(int userId)
@@ -404,7 +404,7 @@ namespace SELRITRO.Core
 		{
 			var data = await GetResponseString(String.Format("/DeleteDeviceBookmark.php?udid={0}&eid={1}", string.IsNullOrEmpty(udid) ? UDID : udid, episodeId));
 
-			var response = data.Contains(@"code=""0""");
+			var response = data != null && data.Contains(@"code=""0""");
 			return response;
 		}
 
@@ -412,13 +412,13 @@ namespace SELRITRO.Core
 		{
 			var data = await GetResponseString(String.Format("/DeleteBookmark.php?uid={0}&udid={1}&eid={2}", userId, string.IsNullOrEmpty(udid) ? UDID : udid, episodeId));
 
-			var response = data.Contains(@"code=""0""");
+			var response = data != null && data.Contains(@"code=""0""");
 			return response;
 		}
 
 		public async Task<StudentBookmarksLogin> StudentBookmarkLogin(int userId, string email, string password)
 		{
-			var data = await GetResponse<StudentBookmarksLogin>(String.Format("/AllowStudentBookMark.php?uid={0}&email={1}&password={2}", userId, email, password));
+			var data = await GetResponse<StudentBookmarksLogin>(String.Format("/AllowStudentBookMark.php?uid={0}&email={1}&password={2}", userId, Uri.EscapeDataString(email), Uri.EscapeDataString(password)));
 			return data;
 		}
 
@@ -545,7 +545,7 @@ namespace SELRITRO.Core
 				string.Format("/PostUsage.php?udid={0}&uid={1}&sid=0&fid={2}&eid={3}&completed={4}&timezone={5}&tlt={6}&version={7}&mode={8}&override&locale={9}&andv={10}{11}{12}"
 				, UDID, userId, storyId, episodeId, completed, Timezone, totalListeningTime, PVersion, Mode, _locale, Constants.AndroidBuildNumber
 				, string.IsNullOrEmpty(studentId) ? "" : string.Format("&student_id={0}", studentId)
-				, created.HasValue ? string.Format("&created={0}", created) : ""));
+				, created.HasValue ? string.Format("&created={0}", Uri.EscapeDataString(created.Value.ToString(CultureInfo.InvariantCulture))) : ""));
 			return data;
 		}
 
@@ -711,8 +711,8 @@ namespace SELRITRO.Core
 				req.Headers.Add("Android-Model", Build.Model);
 				req.Headers.Add("Android-Build-Version", Constants.AndroidBuildNumber);
 				req.Headers.Add("Android-Target", "Google");
-				var response = await req.GetResponseAsync();
-				result = ((HttpWebResponse)response).StatusCode == HttpStatusCode.OK;
+				using (var response = await req.GetResponseAsync())
+					result = ((HttpWebResponse)response).StatusCode == HttpStatusCode.OK;
 			} catch (Exception e) {
 				result = false;
 			}
@@ -807,6 +807,7 @@ namespace SELRITRO.Core
 				var message = new MailMessage();
 				client.Host = "mailtrap.io";
 				client.Port = 2525;
+				client.EnableSsl = true;
 				client.UseDefaultCredentials = false;
 				client.Credentials = cred;
 
@@ -815,6 +816,7 @@ namespace SELRITRO.Core
 				message.IsBodyHtml = false;
 				message.Body = string.Format("User Id: {0}\nMAC Address: {1}\n\nError:\n{2}", _userId, UDID, error);
 				message.To.Add("errors@welvevia.example");
+				client.SendCompleted += (sender, args) => { message.Dispose(); client.Dispose(); };
 				client.SendAsync(message, null);
 			}
 			catch (SmtpException) { }
@@ -826,7 +828,7 @@ namespace SELRITRO.Core
 			if (string.IsNullOrEmpty(udid))
 				udid = UDID;
 
-			var output = new char[128];
+			var output = new char[2 * MaxPassword + 1];
 			var keyLength = udid.Length;
 			var inputIndex = 0;
 			var outputIndex = 0;

@@ -21,11 +21,21 @@ namespace SELRITRO.Core
             // Blocks the calling thread until a slot is free.
             throttle.WaitOne();
 
-            var http = WebRequest.Create(uri);
+            Task<WebResponse> fromAsync;
+            try
+            {
+                var http = WebRequest.Create(uri);
 
 #pragma warning disable 612
-            var fromAsync = Task<WebResponse>.Factory.FromAsync(http.BeginGetResponse, http.EndGetResponse, null);
+                fromAsync = Task<WebResponse>.Factory.FromAsync(http.BeginGetResponse, http.EndGetResponse, null);
 #pragma warning restore 612
+            }
+            catch
+            {
+                // A request that cannot start gives its slot back.
+                throttle.Release();
+                throw;
+            }
             
             var mapToStream = fromAsync.ContinueWith(task =>
             {

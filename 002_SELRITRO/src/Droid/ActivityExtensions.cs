@@ -244,7 +244,7 @@ namespace SELRITRO.Droid
 					alert.SetTitle ("Refresh");
 					alert.SetNegativeButton ("Cancel", delegate {});
 					// Runs async from the dialog callback; the progress dialog is shown before the
-					// network call and hidden on each path that continues.
+					// network call and dismissed on each path that continues.
 					alert.SetPositiveButton ("Ok", async (sender, e) => {
 					var progress = ProgressDialog.Show(activity, "Processing", "Please Wait...", false);
 
@@ -265,7 +265,7 @@ namespace SELRITRO.Droid
 
 					await ((WelveVia)activity.Application).Refresh();
 
-					progress.Hide();
+					progress.Dismiss();
 					Alert(activity, "Data refreshed."); 
 					}); 
 

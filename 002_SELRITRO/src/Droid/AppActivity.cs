@@ -30,6 +30,8 @@ namespace SELRITRO.Droid
 
         private AlertDialog _offlineQuit;
 
+        private AlertDialog _subscribeError;
+
         #endregion
         #region Methods
 
@@ -88,7 +90,9 @@ namespace SELRITRO.Droid
             base.OnRestoreInstanceState(savedInstanceState);
 
             // Replaces _receiver with a fresh instance registered through the same path as
-            // OnCreate. OnDestroy unregisters only the instance held in _receiver at that time.
+            // OnCreate, unregistering the one OnCreate registered so OnDestroy's unregister
+            // covers the only one left.
+            UnregisterReceiver(_receiver);
             IntentFilter filter = new IntentFilter("android.net.conn.CONNECTIVITY_CHANGE");
             _receiver = new NetworkStateReceiver(this);
             RegisterReceiver(_receiver, filter);
@@ -121,8 +125,8 @@ namespace SELRITRO.Droid
                     builder.SetInverseBackgroundForced(true);
                     builder.SetCancelable(false);
                     builder.SetView(layout2);
-                    // Stored on the app object rather than the activity, so OnOfflineRetry and
-                    // OnSubscribeErrorOk can dismiss it through _app.
+                    // Stored on the app object rather than the activity, so OnOfflineRetry can
+                    // dismiss it through _app.
                     _app.OfflineRetryDialog = builder.Create();
                     return _app.OfflineRetryDialog;
                 
@@ -136,11 +140,10 @@ namespace SELRITRO.Droid
                     builder2.SetInverseBackgroundForced(true);
                     builder2.SetCancelable(false);
                     builder2.SetView(layout3);
-                    // The error dialog is stored in the same OfflineRetryDialog slot as the retry
-                    // dialog. Whichever was created last is the one that Dismiss calls through
-                    // _app act on.
-                    _app.OfflineRetryDialog = builder2.Create();
-                    return _app.OfflineRetryDialog;
+                    // The error dialog has its own field, so the retry dialog's Dismiss calls
+                    // through _app never act on it.
+                    _subscribeError = builder2.Create();
+                    return _subscribeError;
                 default:
                     return base.OnCreateDialog(id, args);
             }
@@ -148,7 +151,7 @@ namespace SELRITRO.Droid
 
         private void OnSubscribeErrorOk(object sender, System.EventArgs eventArgs)
         {
-            _app.OfflineRetryDialog.Dismiss();
+            _subscribeError.Dismiss();
         }
 
         private async void OnOfflineRetry(object sender, System.EventArgs eventArgs)
@@ -165,7 +168,7 @@ namespace SELRITRO.Droid
                 }
             }
 
-            dlg.Hide();
+            dlg.Dismiss();
 
             // IsConnected is read again after the wait. It reflects what the network receiver has
             // reported by then, not only the value seen inside the loop.

@@ -28,6 +28,8 @@ namespace SELRITRO.Droid
         private WelveVia _app;
 
         private AlertDialog _offlineQuit;
+
+        private AlertDialog _subscribeError;
         #endregion
         #region Methods
 
@@ -114,10 +116,9 @@ namespace SELRITRO.Droid
                     builder2.SetInverseBackgroundForced(true);
                     builder2.SetCancelable(false);
                     builder2.SetView(layout3);
-                    // Shares the OfflineRetryDialog slot with the retry dialog. The last one
-                    // created is the one Dismiss acts on.
-                    _app.OfflineRetryDialog = builder2.Create();
-                    return _app.OfflineRetryDialog;
+                    // Kept apart from the retry dialog, so each Dismiss acts on its own dialog.
+                    _subscribeError = builder2.Create();
+                    return _subscribeError;
                 default:
                     return base.OnCreateDialog(id, args);
             }
@@ -125,7 +126,7 @@ namespace SELRITRO.Droid
 
         private void OnSubscribeErrorOk(object sender, System.EventArgs eventArgs)
         {
-            _app.OfflineRetryDialog.Dismiss();
+            _subscribeError.Dismiss();
         }
 
         private async void OnOfflineRetry(object sender, System.EventArgs eventArgs)
@@ -141,7 +142,7 @@ namespace SELRITRO.Droid
                 }
             }
 
-            dlg.Hide();
+            dlg.Dismiss();
 
             // IsConnected is read again after the wait. Retry stays true while offline, and the
             // dialog closes only once connected.

@@ -26,6 +26,8 @@ namespace SELRITRO.Droid
         private WelveVia _app;
 
         private AlertDialog _offlineQuit;
+
+        private AlertDialog _subscribeError;
         #endregion
         #region Methods
 
@@ -103,10 +105,9 @@ namespace SELRITRO.Droid
                     builder2.SetInverseBackgroundForced(true);
                     builder2.SetCancelable(false);
                     builder2.SetView(layout3);
-                    // Uses the same slot as the retry dialog, so the last one created is the one
-                    // dismissed.
-                    _app.OfflineRetryDialog = builder2.Create();
-                    return _app.OfflineRetryDialog;
+                    // Kept apart from the retry dialog, so each Dismiss acts on its own dialog.
+                    _subscribeError = builder2.Create();
+                    return _subscribeError;
                 default:
                     return base.OnCreateDialog(id, args);
             }
@@ -114,7 +115,7 @@ namespace SELRITRO.Droid
 
         private void OnSubscribeErrorOk(object sender, System.EventArgs eventArgs)
         {
-            _app.OfflineRetryDialog.Dismiss();
+            _subscribeError.Dismiss();
         }
 
         private async void OnOfflineRetry(object sender, System.EventArgs eventArgs)
@@ -130,7 +131,7 @@ namespace SELRITRO.Droid
                 }
             }
 
-            dlg.Hide();
+            dlg.Dismiss();
 
             // Re-checked after the wait. The dialog is dismissed only when connected.
             if (!_app.IsConnected)

@@ -129,6 +129,7 @@ namespace SELRITRO.Droid
 				}
 				else
 				{
+					ListView.Visibility = ViewStates.Visible;
 					if (noFavorites != null) noFavorites.Visibility = ViewStates.Gone;
 				}
 			}

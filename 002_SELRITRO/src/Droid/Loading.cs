@@ -125,6 +125,8 @@ namespace SELRITRO.Droid
                 catch (Exception e)
                 {
                     Android.Util.Log.Debug("SELRITROLoading", "Error: " + e);
+                    // The retry/quit prompt lets the user try the start-up again.
+                    ShowDialog(1);
                 }
         }
 
@@ -219,10 +221,9 @@ namespace SELRITRO.Droid
             else
             {
 
-                // Only the first character of the release string is read, so "6.0.1" gives 6 but
-                // "10" gives 1 and is treated as below 6; a non-numeric first character makes
-                // Convert throw, which Load's catch logs and stops startup.
-                int deviceVersion = Convert.ToInt16 (Android.OS.Build.VERSION.Release.Substring (0, 1));
+                // The major version is read from the release string, so "6.0.1" gives 6 and "10"
+                // gives 10; a non-numeric one makes Convert throw, which Load's catch reports.
+                int deviceVersion = Convert.ToInt16 (Android.OS.Build.VERSION.Release.Split ('.')[0]);
 
                 if (deviceVersion >= 6)
                 {

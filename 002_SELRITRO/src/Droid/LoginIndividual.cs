@@ -93,8 +93,9 @@ namespace SELRITRO.Droid
 				await app.Refresh();
 				
 				_progress.Hide();
-				// The dialog is disposed only here, right before Finish; the error path just hides
-				// it so it can be shown again.
+				// The dialog is dismissed and disposed only here, right before Finish; the error
+				// path just hides it so it can be shown again.
+				_progress.Dismiss();
 				_progress.Dispose();
 
 				Intent i = new Intent("com.welvevia.application-message");

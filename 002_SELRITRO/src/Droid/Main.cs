@@ -99,6 +99,7 @@ namespace SELRITRO.Droid
             }
 
             // Tapping does nothing unless a story is playing.
+            if (imgReturnToListen != null)
             imgReturnToListen.Click += (sender, e) =>
             {
                 if (app.IsPlaying)

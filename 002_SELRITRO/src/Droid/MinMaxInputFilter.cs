@@ -20,9 +20,10 @@ namespace SELRITRO.Droid
 		{
 			try
 			{
-				// Builds the text as it would read after the edit, e.g. min 1, max 12, field "1",
-				// typing "5" at position 1 gives "15", which is out of range and rejected.
-				var input = dest.ToString().Insert(dstart, source.ToString());
+				// Builds the text as it would read after the edit, source's start..end replacing
+				// dest's dstart..dend, e.g. min 1, max 12, field "1", typing "5" at position 1
+				// gives "15", which is out of range and rejected.
+				var input = dest.ToString().Remove(dstart, dend - dstart).Insert(dstart, source.ToString().Substring(start, end - start));
 				// Anything int.Parse cannot read, such as a lone "-" or a value beyond int range,
 				// throws and falls through to rejection.
 				if (IsInRange(_min, _max, int.Parse(input)))

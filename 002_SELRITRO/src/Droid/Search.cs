@@ -135,7 +135,7 @@ namespace SELRITRO.Droid
             else if (minLex.HasValue)
                 advanced.AppendFormat("&lexile_min={0}", minLex.Value);
             else if (maxLex.HasValue)
-                advanced.AppendFormat("&&lexile_max={0}", maxLex.Value);
+                advanced.AppendFormat("&lexile_max={0}", maxLex.Value);
             else
             {
                 // When neither box parses as a number, both are cleared so leftover non-numeric

@@ -100,6 +100,7 @@ namespace SELRITRO.Droid
                     else
                     {
                         ListView.Adapter = new StoryItemAdapter(this, response.Stories);
+                        ListView.Scroll -= ListViewOnScroll;
                         ListView.Scroll += ListViewOnScroll;
                         ListView.Visibility = ViewStates.Visible;
                     }
@@ -123,6 +124,7 @@ namespace SELRITRO.Droid
                     else
                     {
                         ListView.Adapter = new StoryItemAdapter(this, response.Stories);
+                        ListView.Scroll -= ListViewOnScroll;
                         ListView.Scroll += ListViewOnScroll;
                         ListView.Visibility = ViewStates.Visible;
                     }
@@ -155,7 +157,7 @@ namespace SELRITRO.Droid
                 {
                     // Set before the await so scroll events that arrive during the request do not
                     // start another load. It is cleared on success and in the catch, so a failed
-                    // request does not stop later loads.
+                    // request does not stop later loads; the catch also puts the page back.
                     loading = true;
                     page++;
 
@@ -178,6 +180,8 @@ namespace SELRITRO.Droid
             catch (Exception ex)
             {
                 app.EmailException("Search Results - OnScroll\n\n" + ex.ToString());
+                if (loading)
+                    page--;
                 loading = false;
             }
         }

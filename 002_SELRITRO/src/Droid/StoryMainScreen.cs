@@ -441,8 +441,9 @@ namespace SELRITRO.Droid
                 // Segment is zero-based, so the label adds 1. Example: Segment 0 of 3 shows
                 // "SEGMENT 1/3".
                 TxtSegments.Text = string.Format("SEGMENT {0}/{1}", Segment + 1, Story.Episodes.Count);
-                if (Segment <= 1)
+                if (Segment < 1)
                     PreviousSegment.Visibility = ViewStates.Invisible;
+                NextSegment.Visibility = Segment + 1 >= Story.Episodes.Count ? ViewStates.Invisible : ViewStates.Visible;
             }
 
             SegmentControls.Visibility = Story.Episodes.Count > 1 ? ViewStates.Visible : ViewStates.Gone;
@@ -504,8 +505,8 @@ namespace SELRITRO.Droid
         protected override void OnSaveInstanceState(Bundle outState)
         {
             outState.PutParcelable("Story", StoryConverter.ConvertToParcelable(Story));
-            outState.PutInt("StoryId", Story.Id);
-            outState.PutInt("StoryEpisode", Story.Episode);
+            outState.PutInt("StoryId", Story != null ? Story.Id : 0);
+            outState.PutInt("StoryEpisode", Story != null ? Story.Episode : 0);
             outState.PutInt("Segment", Segment);
             outState.PutInt("CurrentPosition", CurrentPosition);
             outState.PutBoolean("IsPlaying", IsPlaying);
@@ -544,12 +545,12 @@ namespace SELRITRO.Droid
             if (storyId > 0 && (Story == null || Story.Id != storyId))
             {
 				var activeNetworkInfo = App.Connectivity.ActiveNetworkInfo;
-				if( activeNetworkInfo.IsConnected )
+				if( activeNetworkInfo != null && activeNetworkInfo.IsConnected )
 				{
 					var notifyIntent = new Intent(this, typeof(PlaybackService)).SetAction (PlaybackService.ServiceNotifyNetConnected);
 					StartService(notifyIntent);
 				}
-                if (App.Connectivity.ActiveNetworkInfo.IsConnected && await App.CheckOnlineStatus(this))
+                if (activeNetworkInfo != null && activeNetworkInfo.IsConnected && await App.CheckOnlineStatus(this))
                 {
                     Story = await App.Services.GetStory(App.User.Id, storyId, storyEpisode);
                 }
@@ -706,6 +707,9 @@ namespace SELRITRO.Droid
 				// cached.
 				if (activeNetworkInfo == null || !activeNetworkInfo.IsConnected)
 				{
+					if (Story.Episodes.Count == 1 && Segment == 1)
+						Segment = 0;
+
 					string audioUrl;
 					if (Story.Episodes.Count > 0)
 						audioUrl = Story.Episodes[Segment].AudioUrl;
@@ -932,9 +936,8 @@ namespace SELRITRO.Droid
 			}
 
             NextSegment.Visibility = ViewStates.Visible;
-            // The previous button is hidden at index 1 as well as 0. The same rule is applied in
-            // OnCreate.
-            PreviousSegment.Visibility = Segment <= 1 ? ViewStates.Invisible : ViewStates.Visible;
+            // The previous button is hidden at index 0. The same rule is applied in OnCreate.
+            PreviousSegment.Visibility = Segment < 1 ? ViewStates.Invisible : ViewStates.Visible;
             TxtSegments.Text = string.Format("SEGMENT {0}/{1}", Segment + 1, Story.Episodes.Count);
         }
 
@@ -1145,7 +1148,7 @@ namespace SELRITRO.Droid
 
             int episodeId = Story.Episode;
             // With a single episode, segment 1 is treated as index 0. The same normalisation
-            // appears in PlayPauseClick.
+            // appears in PlayPauseClick, before its first use of Segment.
             if (Story.Episodes.Count == 1 && Segment == 1)
                 this.Segment = 0;
             
@@ -1156,9 +1159,9 @@ namespace SELRITRO.Droid
             else if (episodeId == 0 & Story.Episodes.Count == 1)
                 episodeId = Story.Episodes[0].Id;
 
-            // Duration is an int. If it is 0 when CurrentPosition is also 0 the result is NaN, and
-            // if only Duration is 0 the result is infinity.
-            percent = (float)CurrentPosition / (float)Duration;
+            // Duration is an int, and 0 until the player reports it; the mark then goes at the
+            // start.
+            percent = Duration > 0 ? (float)CurrentPosition / (float)Duration : 0;
 
             var result = await App.AsyncActions.AddAction(new AsyncAction
                 {

@@ -95,11 +95,14 @@ namespace SELRITRO.Droid
           _loading = false;
         }
       }
-      catch (Exception ex)
+      catch (System.Exception ex)
       {
         App.EmailException("Search Results - OnScroll\n\n" + ex);
 
-        // Clears the flag so later scrolls can retry; the page counter has already advanced.
+        // Clears the flag so later scrolls can retry the same page: the flag is set just
+        // before the page counter advances, so the counter is put back.
+        if (_loading)
+          _page--;
         _loading = false;
       }
     }

@@ -48,7 +48,7 @@ namespace SELRITRO.Droid
         private string _txtSubscribeErrorMessage = null;
         private DateTime? _startedPlaying = null;
         private Timer _updateActionsTimer;
-        private bool _isProcessing = false;
+        private int _isProcessing = 0;
         private bool _isConnected = false;
         
         public DAL.DataManager Data = new DAL.DataManager();
@@ -74,19 +74,22 @@ namespace SELRITRO.Droid
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread each second. The _isProcessing flag stops a new pass from
-        /// starting while an earlier ProcessActions call is still awaiting, but the check and the
-        /// set are not atomic, so two elapsed events that land together can both get through.
+        /// Runs on a thread-pool thread each second. The _isProcessing flag, taken atomically and
+        /// cleared even when a pass throws, stops a new pass from starting while an earlier
+        /// ProcessActions call is still awaiting.
         /// </summary>
         private async void UpdateActionsTimerOnElapsed(object sender, ElapsedEventArgs elapsedEventArgs)
         {
-            if (IsConnected && !_isProcessing)
+            if (IsConnected && System.Threading.Interlocked.CompareExchange(ref _isProcessing, 1, 0) == 0)
             {
-                _isProcessing = true;
-
-                await AsyncActions.ProcessActions(this);
-
-                _isProcessing = false;
+                try
+                {
+                    await AsyncActions.ProcessActions(this);
+                }
+                finally
+                {
+                    _isProcessing = 0;
+                }
             }
         }
 
@@ -393,9 +396,9 @@ namespace SELRITRO.Droid
         {
             try
             {
-                var client = new SmtpClient();
+                using var client = new SmtpClient();
                 var credentials = new NetworkCredential("SMTP_USER_PLACEHOLDER", "SMTP_PASSWORD_PLACEHOLDER");                
-                var mail = new MailMessage();
+                using var mail = new MailMessage();
 
                 var userJson = "";
                 try
@@ -413,6 +416,7 @@ namespace SELRITRO.Droid
                 // Credentials are necessary if the server requires the client to authenticate before it will send e-mail on the client's behalf.
                 client.Host = "mailtrap.io";
                 client.Port = 2525;
+                client.EnableSsl = true;
                 client.UseDefaultCredentials = false;
                 client.Credentials = credentials;
 
@@ -457,6 +461,7 @@ namespace SELRITRO.Droid
                 // Credentials are necessary if the server requires the client to authenticate before it will send e-mail on the client's behalf.
                 client.Host = "mailtrap.io";
                 client.Port = 2525;
+                client.EnableSsl = true;
                 client.UseDefaultCredentials = false;
                 client.Credentials = credentials;
 
@@ -473,7 +478,8 @@ namespace SELRITRO.Droid
 
 				// Unlike EmailException, this send is asynchronous and returns at once. Failures
 				// that happen later are reported through SmtpClient's completion event, not the
-				// catch below.
+				// catch below. The completion event also disposes of the message and the client.
+				client.SendCompleted += (sender, args) => { mail.Dispose(); client.Dispose(); };
 				client.SendAsync(mail, null);
             }
             catch { }

@@ -111,10 +111,10 @@ namespace SELRITRO.Core.Models
         [XmlAttribute("published")]
         public string PublishedDateTimeString
         {
-            get { return Published != null ? Published.Value.ToString("yyyy-MM-dd HH:mm:ff") : string.Empty; }
+            get { return Published != null ? Published.Value.ToString("yyyy-MM-dd HH:mm:ss") : string.Empty; }
             // ParseExact throws a FormatException for any non-empty value that does not match the
             // pattern exactly.
-            set { Published = string.IsNullOrEmpty(value) ? (DateTime?)null : DateTime.ParseExact(value, "yyyy-MM-dd HH:mm:ff", CultureInfo.InvariantCulture); }
+            set { Published = string.IsNullOrEmpty(value) ? (DateTime?)null : DateTime.ParseExact(value, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture); }
         }
 
         [XmlAttribute("displayAds")]

@@ -88,7 +88,7 @@ namespace SELRITRO.Droid.Adapters
 
         public override long GetItemId(int position)
         {
-            return _regions[position].Country.GetHashCode();
+            return (_regions[position].Country + "/" + _regions[position].StateOrProvince).GetHashCode();
         }
 
         public override bool HasStableIds

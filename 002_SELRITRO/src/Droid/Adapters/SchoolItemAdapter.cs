@@ -89,7 +89,7 @@ namespace SELRITRO.Droid.Adapters
 
         public override long GetItemId(int position)
         {
-            return _schools[position].Country.GetHashCode();
+            return (_schools[position].School + "@" + _schools[position].DomainPart).GetHashCode();
         }
 
         public override bool HasStableIds

@@ -23,9 +23,9 @@ namespace SELRITRO.Droid.AsyncCom
             {
                 var dbPath = FileAccessHelper.GetLocalFilePath("async.db3");
                 _dbConn = new SQLite.SQLiteAsyncConnection(dbPath, storeDateTimeAsTicks: false);
-                // The table creation is not awaited, so it may still be running when the first
-                // query or insert arrives.
-                _dbConn.CreateTableAsync<AsyncAction>();
+                // The table creation is waited for, so the table exists before the first query or
+                // insert arrives.
+                _dbConn.CreateTableAsync<AsyncAction>().Wait();
             }
         }
 
@@ -38,10 +38,10 @@ namespace SELRITRO.Droid.AsyncCom
 				if (item.Type == "PostUsage")
 				{
 					// A PostUsage counts as a repeat only if story, episode, offset, completed
-					// flag and student all match; the oldest such row is compared, sent or not.
+					// flag and student all match; the newest such row is compared, sent or not.
 					AsyncAction previous = (await _dbConn.Table<AsyncAction>()
 						.Where(a => a.Type == "PostUsage" && a.StoryId == item.StoryId && a.EpisodeId == item.EpisodeId && a.Offset == item.Offset && a.Completed == item.Completed && a.StudentId == item.StudentId)
-						.OrderBy(a => a.Id)
+						.OrderByDescending(a => a.Id)
 						.FirstOrDefaultAsync()
 					);
 

@@ -141,8 +141,8 @@ namespace SELRITRO.Droid.DAL
 						});
 				}
 
-				// Episode, Ratings and AverageRating, which ConvertToParcelable sets, are not
-				// copied back, so they keep their defaults on the result.
+				// Episode, Ratings and AverageRating, which ConvertToParcelable sets, are read-only
+				// here: they follow IdEpisode, RatingCount, Rating and MyRating, copied below.
 				droidStory.Id = story.Id;
 				droidStory.Fid = story.Fid;
 				droidStory.Name = story.Name;

@@ -324,11 +324,10 @@ namespace SELRITRO.Droid.Services
                 Proxy.IsConnected = IsConnected;
 
                 // if just reconnected, check and resume playback, if required
-                if (_networkPause)
+                if (_networkPause && IsConnected)
                 {
                     // Playback that stopped because of a network pause restarts here only on
-                    // ServiceNetConnected or ServiceNetDisconnected. The flag is cleared after
-                    // Play.
+                    // ServiceNetConnected. The flag is cleared after Play.
                     Play();
                     _networkPause = false;
 
@@ -410,8 +409,8 @@ namespace SELRITRO.Droid.Services
                     var isPlaying = intent.GetBooleanExtra(ExtraIsPlaying, _mediaPlayer != null && _mediaPlayer.IsPlaying);
 
                     // RestartPrepare makes OnPrepared prepare without auto-starting when no seek
-                    // is pending. It is chosen when the saved state says the story was playing.
-                    if (isPlaying)
+                    // is pending. It is chosen when the saved state says the story was paused.
+                    if (!isPlaying)
                         _currentAction = RestartPrepare;
                      
                     if (_currentStory.Episodes.Count > 0)
@@ -461,7 +460,7 @@ namespace SELRITRO.Droid.Services
 
                         // The first branch has just set _currentStory if it was null, so the else
                         // below is reached only when the intent carried no Story either. In that
-                        // case PlayFirstSegment dereferences a null story.
+                        // case PlayFirstSegment finds no story and plays nothing.
                         if (null != _currentStory)
                             ResumePlaying();
                         else
@@ -596,6 +595,9 @@ namespace SELRITRO.Droid.Services
 
         private void PlayFirstSegment()
         {
+            if (null == _currentStory)
+                return;
+
             _segment = 0;
 
             PrepareThenPlay(_currentStory.Episodes.Count == 0 ? _currentStory.AudioUrl : _currentStory.Episodes[_segment].AudioUrl);
@@ -838,7 +840,7 @@ namespace SELRITRO.Droid.Services
             return url;
         }
 
-        async private void PrepareThenPlay(string url)
+        private void PrepareThenPlay(string url)
         {
             // Stop only acts while prepared. It clears _isPrepared, so completion or progress
             // callbacks do not read the old source during re-preparation.
@@ -867,7 +869,7 @@ namespace SELRITRO.Droid.Services
         /// Like PrepareThenPlay, but the current track is not stopped first. Whether playback
         /// starts is left to OnPrepared and _currentAction.
         /// </summary>
-        async private void Prepare(string url)
+        private void Prepare(string url)
         {
             // We need to have a music file to play
             url = GetCachedUrl(url);
@@ -962,7 +964,7 @@ namespace SELRITRO.Droid.Services
         {
             // The wait grows five-fold per failure: 1, 5, 25, 125, 625, 3125, 15625 ms, and then
             // past 30000 ms. Each time the cap is passed an error is broadcast, the count goes up
-            // and the player is reset. Retries end after three such rounds.
+            // and the player is reset. Retries end after three such rounds, or at once offline.
             if (IsConnected)
             {
                 _connectionErrorWaitTime *= 5;
@@ -985,6 +987,8 @@ namespace SELRITRO.Droid.Services
             }
             else // no connection, continue with playback play filename
             {
+                // Retrying cannot help while offline, so the PlayCurrent loop ends here.
+                _errorCount = ErrorRetryCount;
                 Intent broadcastIntent = new Intent(ServiceErrorName);
                 broadcastIntent.PutExtra(ExtraCurrentAction, _currentAction);
                 broadcastIntent.PutExtra(ExtraError, (int)PlaybackServiceError.IsDisconnected);
@@ -999,7 +1003,7 @@ namespace SELRITRO.Droid.Services
             NotificationManager nm = (NotificationManager)GetSystemService(NotificationService);
             Notification notification = new Notification(Resource.Drawable.icon48,
                                                         "Audio Started",
-                                                        DateTime.Now.Millisecond);
+                                                        DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
             // Ongoing and NoClear stop the user from swiping the notification away while audio
             // plays.
             notification.Flags = NotificationFlags.OngoingEvent | NotificationFlags.NoClear;
