@@ -40,10 +40,10 @@ namespace SELRITRO.Tests
 
 		static bool Has (JsonElement record, string name, int value) => record.GetProperty (name).GetInt32 () == value;
 
-		// A story of the catalogue by its row in Browse → Browse All → All Stories.
-		static string OpenStory (Device device, int row)
+		// A story of the catalogue by its row in Browse → Browse All → All Stories, Browse opened by the given tap.
+		static string OpenStory (Device device, int row, string browse = "layMain_Menu_Browse")
 		{
-			device.Do ("tap layMain_Menu_Browse");
+			device.Do ("tap " + browse);
 			device.Do ("pick list 0");
 			device.WaitFor ("=== BrowseCategoriesStations");
 			device.Do ("pick list 0");
@@ -175,13 +175,7 @@ namespace SELRITRO.Tests
 
 			// A favourite added from another screen shows when the emptied list comes back.
 			device.Do ("key menu");
-			device.Do ("tap menu_category_btn");
-			device.Do ("pick list 0");
-			device.WaitFor ("=== BrowseCategoriesStations");
-			device.Do ("pick list 0");
-			device.WaitFor ("=== BrowseCategoriesStationTitles ===");
-			device.Do ("pick list 5");
-			device.WaitFor ("btnFavorites ImageView @favorite_empty");
+			Assert.Contains ("btnFavorites ImageView @favorite_empty", OpenStory (device, 5, "menu_category_btn"));
 			device.Do ("tap btnFavorites");
 			device.WaitFor ("btnFavorites ImageView @favorite_full");
 			for (var i = 0; i < 4; i++)
