@@ -34,7 +34,7 @@ namespace SELRITRO.Core
 
         #endregion
 
-        #region Costructor
+        #region Constructor
 
         public RegistrationLoginHelpers()
         {
@@ -95,11 +95,11 @@ namespace SELRITRO.Core
             var offlineTime = new System.Timers.Timer(60000);
             // The handler stops the timer first so that the notice is raised only once, even
             // though a System.Timers.Timer repeats by default.
-            offlineTime.Elapsed += new ElapsedEventHandler((sender, e) =>
+            offlineTime.Elapsed += (sender, e) =>
             {
                 offlineTime.Stop();
                 OnOfflineEventHandler();
-            });
+            };
             offlineTime.Enabled = true;
             offlineTime.Start();
 

@@ -87,15 +87,12 @@ namespace SELRITRO.Core
 		{
 			var data = await GetResponse<StartupResponse>(String.Format("/StartupChecks.php?startup{0}&udid={1}", userId == 0 ? "" : String.Format("&uid={0}", userId), UDID));
 			_userId = userId;
-			var response = data;
-			return response.StartupOk;
+			return data.StartupOk;
 		}
 
 		public async Task<User> GetUser(int userId)
 		{
-			var data = await GetResponse<User>("/LoadUserFromID.php?markStartup&id=" + userId + @"&udid=" + UDID + "&mode=" + Mode + "&locale=" + _locale);
-            var response = data;
-			return response;
+			return await GetResponse<User>("/LoadUserFromID.php?markStartup&id=" + userId + @"&udid=" + UDID + "&mode=" + Mode + "&locale=" + _locale);
 		} 
 
 		public async Task<User> GetUser(string udid = null)
@@ -106,10 +103,7 @@ namespace SELRITRO.Core
 			var url = @"/LoadUserFromUDID.php?markStartup&udid=" + udid +
 					  "&supportsKickOut=true&version=" + PVersion + "&mode=" + Mode + "&override&locale=" + _locale;
 
-			var data = await GetResponse<User>(url);
-
-            var response = data;
-			return response;
+			return await GetResponse<User>(url);
 		}
 
 		public async Task<User> InitUser(string udid = null)
@@ -119,9 +113,7 @@ namespace SELRITRO.Core
 
 			var url = @"/CreateUser.php?markStartup&udid=" + udid + "&version=" + PVersion + "&mode=" + Mode + "&override&locale=" + _locale;
 
-			var data = await GetResponse<User>(url);
-
-            var response = data;
+			var response = await GetResponse<User>(url);
 
 			if (response != null && response.Id > 0)
 			{
@@ -135,53 +127,41 @@ namespace SELRITRO.Core
 
 		public async Task<User> LoginOrCreateNew(string email, string password, bool receiveNewsletter = false, int tempUserId = 0, string udid = null)
 		{
-			var data = default(User);
-			var response = default(User);
+			User response = null;
 
 			if (String.IsNullOrEmpty(udid))
 				udid = UDID;
 
 			if (tempUserId > 0)
 			{
-				data = await GetResponse<User>(String.Format(@"/SubmitSettings.php?currentId={0}&email={1}&epx={3}&phone=&optin={7}&explicit=1&alertOption={7}&alertType=0&alertTimestamp=0.000000&udid={2}&version={4}&mode={5}&override&locale={6}", 
+				response = await GetResponse<User>(String.Format(@"/SubmitSettings.php?currentId={0}&email={1}&epx={3}&phone=&optin={7}&explicit=1&alertOption={7}&alertType=0&alertTimestamp=0.000000&udid={2}&version={4}&mode={5}&override&locale={6}", 
 					tempUserId, Uri.EscapeDataString(email), udid, Uri.EscapeDataString(Encrypt(password, udid)), PVersion, Mode, _locale, receiveNewsletter ? 1 : 0));
-				response = data;
-				data = await GetUser(response.Id);
-				response = data;
+				response = await GetUser(response.Id);
 			}
 			else
 			{
-				data = await GetResponse<User>(string.Format(@"/UpdateSELRITROAccount.php?markStartup&email={0}&password={1}&udid={2}&version={3}&mode={4}&override&locale={5}", 
+				response = await GetResponse<User>(string.Format(@"/UpdateSELRITROAccount.php?markStartup&email={0}&password={1}&udid={2}&version={3}&mode={4}&override&locale={5}", 
 					Uri.EscapeDataString(email), Uri.EscapeDataString(password), udid, PVersion, Mode, _locale));
-				response = data;
 
 				if (response != null)
 				{
-					var condition1 = response.Result.Equals("");
-					if (condition1)
+					if (response.Result.Equals(""))
 					{
-						data = await GetUser(response.Id);
-						response = data;                   
+						response = await GetUser(response.Id);
 					}
-					var condition2 = !response.Result.Equals("no change") && !response.Result.Equals("error") && !response.Message.Contains("try again") && !response.Message.Equals("userNotFound");
-					if (condition2)
+					if (!response.Result.Equals("no change") && !response.Result.Equals("error") && !response.Message.Contains("try again") && !response.Message.Equals("userNotFound"))
 					{
-						data = await GetResponse<User>(String.Format(@"/SubmitSettings.php?currentId={0}&email={1}&epx={3}&phone=&optin={7}&explicit=1&alertOption={7}&alertType=0&alertTimestamp=0.000000&udid={2}&version={4}&mode={5}&override&locale={6}", 
+						response = await GetResponse<User>(String.Format(@"/SubmitSettings.php?currentId={0}&email={1}&epx={3}&phone=&optin={7}&explicit=1&alertOption={7}&alertType=0&alertTimestamp=0.000000&udid={2}&version={4}&mode={5}&override&locale={6}", 
 							response.Id, Uri.EscapeDataString(email), udid, Uri.EscapeDataString(Encrypt(password, udid)), PVersion, Mode, _locale, receiveNewsletter ? 1 : 0));
-						response = data;
-						data = await GetUser(response.Id);
-						response = data;
+						response = await GetUser(response.Id);
 					}
 					else if((response.Result.Equals("no change") && response.Message.Contains("No account") && response.Message.Contains("found.")) || response.Message.Equals("userNotFound"))
 					{
-						data = await GetResponse<User>(String.Format(@"/CreateUser.php?markStartup&udid={0}&version={1}&mode={2}&override&locale={3}", udid, PVersion, Mode, _locale));
-						response = data;
+						response = await GetResponse<User>(String.Format(@"/CreateUser.php?markStartup&udid={0}&version={1}&mode={2}&override&locale={3}", udid, PVersion, Mode, _locale));
 
-						data = await GetResponse<User>(String.Format (@"/SubmitSettings.php?currentId={0}&email={1}&epx={3}&phone=&optin={7}&explicit=1&alertOption={7}&alertType=0&alertTimestamp=0.000000&udid={2}&version={4}&mode={5}&override&locale={6}", 
+						response = await GetResponse<User>(String.Format (@"/SubmitSettings.php?currentId={0}&email={1}&epx={3}&phone=&optin={7}&explicit=1&alertOption={7}&alertType=0&alertTimestamp=0.000000&udid={2}&version={4}&mode={5}&override&locale={6}", 
 							response.Id, Uri.EscapeDataString(email), udid, Uri.EscapeDataString(Encrypt(password, udid)), PVersion, Mode, _locale, receiveNewsletter ? 1 : 0));
-						response = data;
-						data = await GetUser(response.Id);
-						response = data;
+						response = await GetUser(response.Id);
 					}
 				}
 			}
@@ -195,39 +175,30 @@ namespace SELRITRO.Core
 
 		public async Task<bool> sendEmailValidation(string email, string uid)
 		{
-			var data = await ExecuteUrl(String.Format("/SendLoginEmail.php?email={0}&uid={1}", Uri.EscapeDataString(email), uid));
-            var response = data;
-			return response;
+			return await ExecuteUrl(String.Format("/SendLoginEmail.php?email={0}&uid={1}", Uri.EscapeDataString(email), uid));
 		}
 
 		public async Task<bool> isValidatedAccount(string email)
 		{
-			var data = await ExecuteUrl(String.Format("/CheckValidation.php?email={0}", Uri.EscapeDataString(email)));
-            var response = data;
-			return response;
+			return await ExecuteUrl(String.Format("/CheckValidation.php?email={0}", Uri.EscapeDataString(email)));
 		}
 
 		public async Task<User> UpdateUser(string email, string password, string udid = null)
 		{
 			if (string.IsNullOrEmpty(udid))
 				udid = UDID;
-			var data = await GetResponse<User>(string.Format(@"/UpdateSELRITROAccount.php?markStartup&email={0}&password={1}&udid={2}&version={3}&mode={4}&override&locale={5}", 
+			return await GetResponse<User>(string.Format(@"/UpdateSELRITROAccount.php?markStartup&email={0}&password={1}&udid={2}&version={3}&mode={4}&override&locale={5}", 
 				Uri.EscapeDataString(email), Uri.EscapeDataString(password), udid, PVersion, Mode, _locale));
-
-            var response = data;
-			return response;
 		}
 
 		public async Task<User> Logout(int userId, string udid = null)
 		{
 			if (string.IsNullOrEmpty(udid))
 				udid = UDID;
-			var data = await GetResponse<User>(String.Format("/LogDeviceOut.php?sn={0}&id={1}&version={2}&mode={3}&override&locale={4}", udid, userId, PVersion, Mode, _locale));
+			await GetResponse<User>(String.Format("/LogDeviceOut.php?sn={0}&id={1}&version={2}&mode={3}&override&locale={4}", udid, userId, PVersion, Mode, _locale));
 
 			_userId = userId;
-			var user = await GetUser();
-            var response = user;
-			return response;
+			return await GetUser();
 		}
 
 		public async Task<List<CountryItem>> Countries()
@@ -252,7 +223,7 @@ namespace SELRITRO.Core
 
         public async Task<bool> UserExists(SchoolItem school, string id)
         {
-            string response = await this.GetResponseString(string.Format("/DoesUserExist.php?email={0}", Uri.EscapeDataString(school.Email(id))));
+            string response = await GetResponseString(string.Format("/DoesUserExist.php?email={0}", Uri.EscapeDataString(school.Email(id))));
             return response != null && response.Contains(@"result=""Account exists!""");
         }
 
@@ -261,18 +232,16 @@ namespace SELRITRO.Core
 			var data = await GetResponse<StationList>(string.Format("/GetContentStationList.php?uid={0}&version={1}&mode={2}&override&locale={3}", userId, PVersion, Mode, _locale));
 
 			_userId = userId;
-			var response = data;
-			return response;
+			return data;
 		}
 
-		public async Task<GroupedStationList> GetStationListHiearchy(int userId)
+		public async Task<GroupedStationList> GetStationListHierarchy(int userId)
 		{
 			_userId = userId;
 
 			var response = new GroupedStationList();
 
-			var data = await GetResponseString(string.Format("/GetStationListFC.php?uid={0}&version={1}&mode={2}&override&locale={3}", userId, PVersion, Mode, _locale));
-            var xml = data;
+			var xml = await GetResponseString(string.Format("/GetStationListFC.php?uid={0}&version={1}&mode={2}&override&locale={3}", userId, PVersion, Mode, _locale));
 
             try
             {
@@ -284,7 +253,7 @@ namespace SELRITRO.Core
 
                     var stations = new List<Station>();
                     foreach (var station in xdoc.Descendants ("station")) {
-						Func<string, Station> func = s => new SELRITRO.Core.Models.Station {
+						Func<string, Station> stationInGroup = s => new Station {
 							Id = (int)station.Attribute ("id"),
 							Name = (string)station.Attribute ("name"),
 							Group = int.Parse (s)
@@ -292,7 +261,7 @@ namespace SELRITRO.Core
 						try {
 							var groups = (string)station.Attribute ("group");
 							if (groups.Contains (",")) {
-								stations.AddRange (groups.Split (',').Select (func));
+								stations.AddRange (groups.Split (',').Select (stationInGroup));
 							} else {
 								stations.Add (new Station {
 									Id = (int)station.Attribute ("id"),
@@ -322,8 +291,7 @@ namespace SELRITRO.Core
 			var data = await GetResponse<StoryList>(String.Format("/GetTitleList.php?uid={0}&mode={1}&s={2}&c={3}", userId, Mode, start, count));
 
 			_userId = userId;
-			var response = data;
-			return response;
+			return data;
 		}
 
 		public async Task<Story> GetStory(int userId, int storyId, int episodeId, string udid = null)
@@ -334,17 +302,13 @@ namespace SELRITRO.Core
 			var data = await GetResponse<Story>(url);
 
 			_userId = userId;
-			var response = data;
-			return response;
+			return data;
 		}
 
 		public async Task<string> GetStoryHtml(int userId, int storyId, int episodeId)
 		{
 			_userId = userId;
-			var data = await GetResponseString(String.Format("/FeedDisplay.php?archived" + String.Format("&mode={0}&fid={1}&episode_id={2}&nfid=0&uid={3}&version={4}", Mode, storyId, episodeId, userId, PVersion)));
-
-			var response = data;
-			return response;
+			return await GetResponseString(String.Format("/FeedDisplay.php?archived" + String.Format("&mode={0}&fid={1}&episode_id={2}&nfid=0&uid={3}&version={4}", Mode, storyId, episodeId, userId, PVersion)));
 		}
 
         public async Task<RatingResponse> RateStory(int userId, int storyId, int rating)
@@ -352,8 +316,7 @@ namespace SELRITRO.Core
 			_userId = userId;
 			var data = await GetResponseString(String.Format("/FeedRate.php?uid={0}&fid={1}&rating={2}", userId, storyId, rating));
             var json = data;
-			var response = String.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<RatingResponse>(json);
-			return response;
+			return String.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<RatingResponse>(json);
 		}
 
 		public async Task<PlayList> GetStationPlayList(int userId, int stationId, int start, int count)
@@ -361,8 +324,7 @@ namespace SELRITRO.Core
 			var data = await GetResponse<PlayList>(String.Format("/GetStationPlayList.php?s={0}&c={1}&uid={2}&sid={3}&endFeed=0&version={4}&mode={5}&override&locale={6}", start, count, userId, stationId, PVersion, Mode, _locale));
 
 			_userId = userId;
-			var response = data;
-			return response;
+			return data;
 		}
 
 		public async Task<Bookmarks> GetBookmarks(int userId)
@@ -370,16 +332,12 @@ namespace SELRITRO.Core
 			var data = await GetResponse<Bookmarks>(String.Format("/GetBookmarkList.php?uid={0}&version={1}&mode={2}&override&locale={3}", userId, PVersion, Mode, _locale));
 
 			_userId = userId;
-			var response = data;
-			return response;
+			return data;
 		}
 
 		public async Task<Bookmarks> GetDeviceBookmarks(string udid = null)
 		{
-			var data = await GetResponse<Bookmarks>(String.Format("/GetDeviceBookmarkList.php?udid={0}&version={1}&mode={2}&override&locale={3}", String.IsNullOrEmpty(udid) ? UDID : udid, PVersion, Mode, _locale));
-
-			var response = data;
-			return response;
+			return await GetResponse<Bookmarks>(String.Format("/GetDeviceBookmarkList.php?udid={0}&version={1}&mode={2}&override&locale={3}", String.IsNullOrEmpty(udid) ? UDID : udid, PVersion, Mode, _locale));
 		}
 
 		public async Task<bool> AddDeviceBookmark(int userId, int episodeId, int offset, string udid = null)
@@ -387,8 +345,7 @@ namespace SELRITRO.Core
 			var bookmark = await GetResponse<DeviceBookmark>(string.Format("/AddDeviceBookmark.php?uid={0}&udid={1}&eid={2}&offset={3}", userId, string.IsNullOrEmpty(udid) ? UDID : udid, episodeId, offset));
 
 			_userId = userId;
-			var response = bookmark != null && bookmark.Id > 0;
-			return response;
+			return bookmark != null && bookmark.Id > 0;
 		}
 
 		public async Task<bool> AddBookmark(int userId, int episodeId, int offset, string udid = null)
@@ -396,38 +353,33 @@ namespace SELRITRO.Core
 			var bookmark = await GetResponse<UserBookmark>(string.Format("/AddBookmark.php?uid={0}&udid={1}&eid={2}&offset={3}", userId, string.IsNullOrEmpty(udid) ? UDID : udid, episodeId, offset));
 
 			_userId = userId;
-			var response = bookmark != null && bookmark.Id > 0;
-			return response;
+			return bookmark != null && bookmark.Id > 0;
 		}
 
 		public async Task<bool> DeleteDeviceBookmark(int episodeId, string udid = null)
 		{
 			var data = await GetResponseString(String.Format("/DeleteDeviceBookmark.php?udid={0}&eid={1}", string.IsNullOrEmpty(udid) ? UDID : udid, episodeId));
 
-			var response = data != null && data.Contains(@"code=""0""");
-			return response;
+			return data != null && data.Contains(@"code=""0""");
 		}
 
 		public async Task<bool> DeleteBookmark(int userId, int episodeId, string udid = null)
 		{
 			var data = await GetResponseString(String.Format("/DeleteBookmark.php?uid={0}&udid={1}&eid={2}", userId, string.IsNullOrEmpty(udid) ? UDID : udid, episodeId));
 
-			var response = data != null && data.Contains(@"code=""0""");
-			return response;
+			return data != null && data.Contains(@"code=""0""");
 		}
 
 		public async Task<StudentBookmarksLogin> StudentBookmarkLogin(int userId, string email, string password)
 		{
-			var data = await GetResponse<StudentBookmarksLogin>(String.Format("/AllowStudentBookMark.php?uid={0}&email={1}&password={2}", userId, Uri.EscapeDataString(email), Uri.EscapeDataString(password)));
-			return data;
+			return await GetResponse<StudentBookmarksLogin>(String.Format("/AllowStudentBookMark.php?uid={0}&email={1}&password={2}", userId, Uri.EscapeDataString(email), Uri.EscapeDataString(password)));
 		}
 
 		public async Task<bool> AddFavorite(int userId, int storyId)
 		{
 			_userId = userId;
 			var data = await GetResponse<AddFavoriteResponse>(String.Format("/AddFavorite.php?uid={0}&fid={1}", userId, storyId));
-			var response = data != null && data.Id > 0;
-			return response;
+			return data != null && data.Id > 0;
 		}
 
 
@@ -435,44 +387,33 @@ namespace SELRITRO.Core
 		{
 			_userId = userId;
 			var data = await GetResponse<RemoveFavoriteResponse>(String.Format("/RemoveFavorite.php?uid={0}&fid={1}", userId, storyId));
-			var response = data != null && data.Id > 0;
-			return response;
+			return data != null && data.Id > 0;
 		}
 
-		public async Task<PlayList> GetFavoriates(int userId)
+		public async Task<PlayList> GetFavorites(int userId)
 		{
 			var data = await GetResponse<PlayList>(String.Format("/GetStationPlayList.php?uid={0}&sid=favorites&version={1}&mode={2}&override&locale={3}", userId, PVersion, Mode, _locale));
 			_userId = userId;
-			var response = data ?? new PlayList();
-			return response;
+			return data ?? new PlayList();
 		}
 		public async Task<SearchAttributes> GetSearchAttributes(int userId)
 		{
 			_userId = userId;
 
-			var data = await GetResponse<SearchAttributes>(string.Format("/GetAttributeValues.php?uid={0}", userId));
-
-			var response = data;
-
-			return response;
+			return await GetResponse<SearchAttributes>(string.Format("/GetAttributeValues.php?uid={0}", userId));
 		}
 
 		public async Task<SearchResponse> Search(int userId, string term, int start, int count)
 		{
 			_userId = userId;
-			var data = await GetResponse<SearchResponse>(string.Format("/Search.php?uid={0}&term={1}&s={2}&c={3}&version={4}&mode={5}&override&locale={6}", userId, Uri.EscapeDataString(term), start, count, PVersion, Mode, _locale));
-			var response = data;
-			return response;
+			return await GetResponse<SearchResponse>(string.Format("/Search.php?uid={0}&term={1}&s={2}&c={3}&version={4}&mode={5}&override&locale={6}", userId, Uri.EscapeDataString(term), start, count, PVersion, Mode, _locale));
 		}
 
 		public async Task<SearchResponse> AdvancedSearch(int userId, int start, int count, string term, string advanced)
 		{
 			_userId = userId;
 			var url = string.Format("/SearchMV.php?uid={0}&term={1}&s={2}&c={3}&mode={4}&override&locale={5}{6}", userId, Uri.EscapeDataString(term), start, count, Mode, _locale, advanced);
-			var data = await GetResponse<SearchResponse>(url);
-
-			var response = data;
-			return response;
+			return await GetResponse<SearchResponse>(url);
 		}
 
 		public Task<SearchResponse> AdvancedSearch(int userId, int start, int count, string term, string provider, string type, string age, string grade, string duration, string genre, string author, string narrator)
@@ -532,28 +473,25 @@ namespace SELRITRO.Core
 			var data = await GetResponse<RecentStories>(String.Format("/GetRecentFeedList.php?uid={0}&version={1}&mode={2}&override&locale={3}", userId, PVersion, Mode, _locale));
 
 			_userId = userId;
-			var response = data;
-			return response;
+			return data;
 		}
 
-		public async Task<bool> PostUage(int userId, int storyId, int episodeId, int completed, int totalListeningTime, string studentId = null, DateTime? created = null)
+		public async Task<bool> PostUsage(int userId, int storyId, int episodeId, int completed, int totalListeningTime, string studentId = null, DateTime? created = null)
 		{
 			_userId = userId;
 
 
-			var data = await ExecuteUrl(
+			return await ExecuteUrl(
 				string.Format("/PostUsage.php?udid={0}&uid={1}&sid=0&fid={2}&eid={3}&completed={4}&timezone={5}&tlt={6}&version={7}&mode={8}&override&locale={9}&andv={10}{11}{12}"
 				, UDID, userId, storyId, episodeId, completed, Timezone, totalListeningTime, PVersion, Mode, _locale, Constants.AndroidBuildNumber
 				, string.IsNullOrEmpty(studentId) ? "" : string.Format("&student_id={0}", studentId)
 				, created.HasValue ? string.Format("&created={0}", Uri.EscapeDataString(created.Value.ToString(CultureInfo.InvariantCulture))) : ""));
-			return data;
 		}
 
 		public async Task<bool> EmailUs(int userId, string email, string message, string version, string mode = null, string udid = null)
 		{
 			_userId = userId;
-			var data = await ExecuteUrl(String.Format("/FeedbackPost.php?uid={0}&udid={1}&email={2}&sid=0&fid=0&mode={3}&version={4}&msg={5}", userId, (udid ?? UDID), Uri.EscapeDataString(email), (mode ?? Mode), version, Uri.EscapeDataString(message)));
-			return data;
+			return await ExecuteUrl(String.Format("/FeedbackPost.php?uid={0}&udid={1}&email={2}&sid=0&fid=0&mode={3}&version={4}&msg={5}", userId, (udid ?? UDID), Uri.EscapeDataString(email), (mode ?? Mode), version, Uri.EscapeDataString(message)));
 		}
 
 		public async Task<List<Product>> GetProductIds(int userId, string mode = null)
@@ -724,7 +662,6 @@ namespace SELRITRO.Core
 			string result;
 			try
 			{
-				string str = null;
 				var webClient = new WebClient();
 				if (url.Contains("StartupChecks.php"))
 				{
@@ -738,9 +675,7 @@ namespace SELRITRO.Core
 				}
 				webClient.Headers.Add("Android-Build-Version", Constants.AndroidBuildNumber);
 				webClient.Headers.Add("Android-Target", "Google");
-				str = await webClient.DownloadStringTaskAsync(String.Format("{0}{1}", BaseUrl, url));
-				webClient = null;
-				result = str;
+				result = await webClient.DownloadStringTaskAsync(String.Format("{0}{1}", BaseUrl, url));
 			} catch (Exception e) {
 				result = null;
 			}
@@ -873,7 +808,7 @@ namespace SELRITRO.Core
 			while (inputIndex < encryptedChars.Length)
 			{
 				var current = encryptedChars[inputIndex];
-				var highPosition = FindInKey(current);
+				var highPosition = FindInDigits64(current);
 				var highKeyIndex = inputIndex % keyLength;
 				var highNibble = highPosition - keyChars[highKeyIndex];
 				while (highNibble <= 0)
@@ -881,7 +816,7 @@ namespace SELRITRO.Core
 				output[outputIndex] = (char)(highNibble << 4);
 				++inputIndex;
 				current = encryptedChars[inputIndex];
-				var lowPosition = FindInKey(current);
+				var lowPosition = FindInDigits64(current);
 				var lowKeyIndex = inputIndex % keyLength;
 				var lowNibble = lowPosition - keyChars[lowKeyIndex];
 				while (lowNibble < 0)
@@ -893,7 +828,7 @@ namespace SELRITRO.Core
 			return new string(output.Where(c => c != '\0').ToArray());
 		}
 
-		private static int FindInKey(int value)
+		private static int FindInDigits64(int value)
 		{
 			var position = 0;
 			var digits64 = Digits64;

@@ -26,8 +26,7 @@ namespace SELRITRO.Droid
         {
             // Plain concatenation can give equal hashes for different pairs, for example "ab"+"c"
             // and "a"+"bc". This is allowed because Equals still compares each field separately.
-            string keyValue = AbsoluteUri + UserAgent;
-            return keyValue.GetHashCode();
+            return (AbsoluteUri + UserAgent).GetHashCode();
         }
     }
 }

@@ -37,7 +37,7 @@ namespace SELRITRO.Droid
         public const int PrivacyDialog = 3;
         public const int RateStoryDialog = 4;
         public const int StudentLoginDialog = 5;
-        public const int StudentLogedInLoginDialog = 6;
+        public const int StudentLoggedInLoginDialog = 6;
         public const int QuitDialog = 10;
         public const int QuitRetryDialog = 11;
         public const int SubscribeErrorDialog = 12;
@@ -64,7 +64,7 @@ namespace SELRITRO.Droid
 
             ClearTaskOnLaunch = false;
             
-            this._connectivity = (ConnectivityManager)Application.Context.GetSystemService(Context.ConnectivityService);
+            _connectivity = (ConnectivityManager)Application.Context.GetSystemService(Context.ConnectivityService);
 
             AsyncActions = new AsyncCom.AsyncActionsRepository();
 
@@ -98,7 +98,7 @@ namespace SELRITRO.Droid
             base.Dispose(disposing);
             // The timer is still enabled while the connectivity manager is being disposed, so a
             // tick can still fire during disposal.
-            this._connectivity.Dispose();
+            _connectivity.Dispose();
             _updateActionsTimer.Enabled = false;
             _updateActionsTimer.Dispose();
         }
@@ -242,7 +242,7 @@ namespace SELRITRO.Droid
             if (GroupedStationList != null)
                 GroupedStationList = null;
 
-            GroupedStationList = await Services.GetStationListHiearchy(User.Id);
+            GroupedStationList = await Services.GetStationListHierarchy(User.Id);
 
             // Expired users still get the grouped station list and the products, but their station
             // list, search attributes and favourites are set to null. Anything that reads these
@@ -253,7 +253,7 @@ namespace SELRITRO.Droid
 
                 SearchAttributes = await Services.GetSearchAttributes(User.Id);
 
-                Favorites = await Services.GetFavoriates(User.Id);
+                Favorites = await Services.GetFavorites(User.Id);
                 // A null result from the service is turned into an empty list, so non-expired
                 // callers can always enumerate Favorites.
                 if (Favorites == null)

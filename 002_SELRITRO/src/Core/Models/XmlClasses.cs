@@ -331,9 +331,8 @@ namespace SELRITRO.Core.Models
 		{
 			get
 			{
-				// Average arrives scaled by ten, so 47 gives 4.7; the cast to float comes before
-				// the divide so the tenth is kept.
-				return (float) _average / 10.0f;
+				// Average arrives scaled by ten, so 47 gives 4.7.
+				return _average / 10.0f;
 			}
 		}
     }
@@ -456,7 +455,7 @@ namespace SELRITRO.Core.Models
 			if (!DomainPart.StartsWith("@"))
 				return string.Format("{0}@{1}", id, DomainPart);
 			else
-				return string.Format("{0}{1}", id, DomainPart);;
+				return string.Format("{0}{1}", id, DomainPart);
 		}
 
 		[XmlIgnore]

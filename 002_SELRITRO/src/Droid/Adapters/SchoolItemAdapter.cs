@@ -73,8 +73,7 @@ namespace SELRITRO.Droid.Adapters
 
         ActivityView EnsureView(View convertView)
         {
-            var view = (convertView as ActivityView) ?? new ActivityView(Resource.Layout.school_listitem, _context);
-            return view;
+            return (convertView as ActivityView) ?? new ActivityView(Resource.Layout.school_listitem, _context);
         }
 
         public override Java.Lang.Object GetItem(int position)

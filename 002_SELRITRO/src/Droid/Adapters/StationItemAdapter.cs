@@ -31,7 +31,7 @@ namespace SELRITRO.Droid.Adapters
         {
             _context = context;
             _stations.AddRange(stations);
-            Log.Debug("StationItemAdatper", "Stations: {0}", stations.Count());
+            Log.Debug("StationItemAdapter", "Stations: {0}", stations.Count());
         }
 
         /// <summary>
@@ -78,8 +78,7 @@ namespace SELRITRO.Droid.Adapters
 
         ActivityView EnsureView(View convertView)
         {
-            var view = (convertView as ActivityView) ?? new ActivityView(Resource.Layout.group_listitem, _context);
-            return view;
+            return (convertView as ActivityView) ?? new ActivityView(Resource.Layout.group_listitem, _context);
         }
 
         public override Java.Lang.Object GetItem(int position)

@@ -137,8 +137,7 @@ namespace SELRITRO.Droid.Adapters
         {
             // A recycled row is reused only if it is an ActivityView. Anything else gets a fresh
             // story_listitem row.
-            var view = (convertView as ActivityView) ?? new ActivityView(Resource.Layout.story_listitem, Context);
-            return view;
+            return (convertView as ActivityView) ?? new ActivityView(Resource.Layout.story_listitem, Context);
         }
 
         public override Java.Lang.Object GetItem(int position)
@@ -232,7 +231,7 @@ namespace SELRITRO.Droid.Adapters
                 deleteView.Click += (sender, args) =>
                 {
                     ((DeleteList) Context).DeletePosition = position;
-                    ((Activity) ((DeleteList) Context)).ShowDialog(2);
+                    ((DeleteList) Context).ShowDialog(WelveVia.DeleteBookmarkFavoritesDialog);
                 };
             var thumbnail = view.FindViewById<ImageView>(Resource.Id.Thumbnail);
             thumbnail.SetUrlDrawable(story.Thumbnail, Android.Resource.Drawable.IcMenuReportImage);
@@ -254,8 +253,7 @@ namespace SELRITRO.Droid.Adapters
         /// </summary>
         ActivityView EnsureView(View convertView)
         {
-            var view = (convertView as ActivityView) ?? new ActivityView(Resource.Layout.delete_listitem, Context);
-            return view;
+            return (convertView as ActivityView) ?? new ActivityView(Resource.Layout.delete_listitem, Context);
         }
     }
 }

@@ -61,7 +61,7 @@ namespace SELRITRO.Droid.AsyncCom
 				// check relies on this.
 				item.Created = DateTime.UtcNow;
 
-				int add = await _dbConn.InsertAsync(item);
+				await _dbConn.InsertAsync(item);
 
 				success = true;
             }
@@ -101,7 +101,7 @@ namespace SELRITRO.Droid.AsyncCom
                     switch (item.Type)
                     {
                         case "PostUsage":
-                            item.Sent = await app.Services.PostUage(item.UserId, item.StoryId, item.EpisodeId, item.Offset, item.TotalListeningTime, item.StudentId, item.Created);
+                            item.Sent = await app.Services.PostUsage(item.UserId, item.StoryId, item.EpisodeId, item.Offset, item.TotalListeningTime, item.StudentId, item.Created);
                             break;
                         case "AddBookmark":
                             bool result = await app.Services.AddBookmark(item.UserId, item.EpisodeId, item.Offset);
@@ -118,8 +118,8 @@ namespace SELRITRO.Droid.AsyncCom
                             item.Sent = await app.Services.RemoveFavorite(item.UserId, item.StoryId);
                             break;
                         case "FeedRate":
-							RatingResponse rat = await app.Services.RateStory(item.UserId, item.StoryId, item.Rating);
-							item.Sent = ( rat != null);
+							RatingResponse ratingResponse = await app.Services.RateStory(item.UserId, item.StoryId, item.Rating);
+							item.Sent = ( ratingResponse != null);
                             break;
                         default:
                             // Unknown types are marked sent so they do not stay in the queue

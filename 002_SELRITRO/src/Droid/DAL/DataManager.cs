@@ -76,7 +76,7 @@ namespace SELRITRO.Droid.DAL
 			{
 				// Loads the stored row so blank email or password on the incoming user keep their
 				// stored values.
-				var userInfo = await this.GetUser(user.Id);
+				var userInfo = await GetUser(user.Id);
 				bool insert = false;
 
 				if (userInfo == null)
@@ -142,12 +142,12 @@ namespace SELRITRO.Droid.DAL
 				try
 				{
 					System.Net.Mail.SmtpClient smtpCli = new System.Net.Mail.SmtpClient();
-					System.Net.NetworkCredential n = new System.Net.NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
+					System.Net.NetworkCredential credentials = new System.Net.NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
 					System.Net.Mail.MailMessage msg = new System.Net.Mail.MailMessage();
 					smtpCli.Host = "mailtrap.io";
 					smtpCli.Port = 2525;
 					smtpCli.UseDefaultCredentials = false;
-					smtpCli.Credentials = n;
+					smtpCli.Credentials = credentials;
 					msg.From = new System.Net.Mail.MailAddress("android@mailer.example");
 					msg.Subject = string.Format("Excepction - Build {0}", Constants.AndroidBuildNumber);
 					msg.IsBodyHtml = false;

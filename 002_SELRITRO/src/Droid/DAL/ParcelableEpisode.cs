@@ -13,7 +13,7 @@ namespace SELRITRO.Droid.DAL
         /// Android looks up a static field named CREATOR on every Parcelable. This attribute
         /// exports the method's result under that name.
         /// </summary>
-        [Java.Interop.ExportFieldAttribute("CREATOR")]
+        [ExportField("CREATOR")]
         public static GenericParcelableCreator<ParcelableEpisode> GetCreator() { return Creator; }
         private static readonly GenericParcelableCreator<ParcelableEpisode> Creator =
             new GenericParcelableCreator<ParcelableEpisode>(
@@ -40,10 +40,10 @@ namespace SELRITRO.Droid.DAL
             Duration = parcel.ReadDouble();
             AudioUrl = parcel.ReadString();
             OffsetAsString = parcel.ReadString();
-            var temp = parcel.ReadInt();
+            var offset = parcel.ReadInt();
             // -1 is used as the marker for a null Offset, so any negative value written by another
             // writer also reads back as null.
-            Offset = temp <= -1 ? null : (int?)temp;
+            Offset = offset <= -1 ? null : (int?)offset;
         }
 
         public int DescribeContents()

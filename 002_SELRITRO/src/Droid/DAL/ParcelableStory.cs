@@ -72,10 +72,10 @@ namespace SELRITRO.Droid.DAL
             Skippable = bool.Parse(parcel.ReadString());
             // An empty string means Published had no value. Only a non-empty string is parsed, so
             // Published stays null.
-            string d = parcel.ReadString();
-            if (!string.IsNullOrEmpty(d))
+            string publishedText = parcel.ReadString();
+            if (!string.IsNullOrEmpty(publishedText))
             {
-                Published = DateTime.Parse(d);
+                Published = DateTime.Parse(publishedText);
             }
             PublishedDateTimeString = parcel.ReadString();
             DisplayAds = bool.Parse(parcel.ReadString());
@@ -97,8 +97,8 @@ namespace SELRITRO.Droid.DAL
             Episodes = new List<ParcelableEpisode>();
             // The episode count is written first, so this loop reads exactly that many entries. A
             // count of 0 leaves Episodes as an empty list, never null.
-            int pSize = parcel.ReadInt();
-            for (int i = 0; i < pSize; i++)
+            int episodeCount = parcel.ReadInt();
+            for (int i = 0; i < episodeCount; i++)
             {
                 // The class loader lets ReadParcelable find the ParcelableEpisode type, whose own
                 // CREATOR rebuilds each entry.

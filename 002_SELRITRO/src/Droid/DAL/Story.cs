@@ -55,9 +55,9 @@ namespace SELRITRO.Droid.DAL
             AudioUrl = parcel.ReadString();
 
             //Read the array into episodes. Note this may be null.
-            int pSize = parcel.ReadInt();
+            int episodeCount = parcel.ReadInt();
             // A count of 0 leaves the list empty.
-            for (int i = 0; i < pSize; i++)
+            for (int i = 0; i < episodeCount; i++)
             {
                 // Each entry is rebuilt through the Episode CREATOR, found with this class loader.
                 Episodes.Add((Episode)parcel.ReadParcelable(Class.ClassLoader));

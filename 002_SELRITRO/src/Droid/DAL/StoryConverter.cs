@@ -124,7 +124,7 @@ namespace SELRITRO.Droid.DAL
 				if (story == null)
 					return null;
 			
-				var droidStory = new SELRITRO.Core.Models.Story ();
+				var coreStory = new SELRITRO.Core.Models.Story ();
 				List<SELRITRO.Core.Models.Episode> eps = new List<SELRITRO.Core.Models.Episode> ();
 
 				if (story.Episodes.Count > 0) 
@@ -143,43 +143,43 @@ namespace SELRITRO.Droid.DAL
 
 				// Episode, Ratings and AverageRating, which ConvertToParcelable sets, are read-only
 				// here: they follow IdEpisode, RatingCount, Rating and MyRating, copied below.
-				droidStory.Id = story.Id;
-				droidStory.Fid = story.Fid;
-				droidStory.Name = story.Name;
-				droidStory.Author = story.Author;
-				droidStory.Narrator = story.Narrator;
-				droidStory.Publisher = story.Publisher;
-				droidStory.Type = story.Type;
-				droidStory.Age = story.Age;
-				droidStory.Abridged = story.Abridged;
-				droidStory.Description = story.Description;
-				droidStory.FormattedDuration = story.FormattedDuration;
-				droidStory.Thumbnail = story.Thumbnail;
-				droidStory.Thumbnail328 = story.Thumbnail328;
-				droidStory.Thumbnail430 = story.Thumbnail430;
-				droidStory.Offset = story.Offset;
-				droidStory.IdEpisode = story.IdEpisode;
-				droidStory.Cached = story.Cached;
-				droidStory.AudioUrl = story.AudioUrl;
-				droidStory.Duration = story.Duration;
-				droidStory.Skippable = story.Skippable;
-				droidStory.Published = story.Published;
-				droidStory.PublishedDateTimeString = story.PublishedDateTimeString;
-				droidStory.DisplayAds = story.DisplayAds;
-				droidStory.IsFavorite = story.IsFavorite;
-				droidStory.RatingCount = story.RatingCount;
-				droidStory.Rating = story.Rating;
-				droidStory.MyRating = story.MyRating;
-				droidStory.Grade = story.Grade;
-				droidStory.Language = story.Language;
-				droidStory.Fiction = story.Fiction;
-				droidStory.ATOS = story.ATOS;
-				droidStory.ARPoints = story.ARPoints;
-				droidStory.Lexile = story.Lexile;
-				droidStory.Consumed = story.Consumed;
-				droidStory.Episodes = eps;
+				coreStory.Id = story.Id;
+				coreStory.Fid = story.Fid;
+				coreStory.Name = story.Name;
+				coreStory.Author = story.Author;
+				coreStory.Narrator = story.Narrator;
+				coreStory.Publisher = story.Publisher;
+				coreStory.Type = story.Type;
+				coreStory.Age = story.Age;
+				coreStory.Abridged = story.Abridged;
+				coreStory.Description = story.Description;
+				coreStory.FormattedDuration = story.FormattedDuration;
+				coreStory.Thumbnail = story.Thumbnail;
+				coreStory.Thumbnail328 = story.Thumbnail328;
+				coreStory.Thumbnail430 = story.Thumbnail430;
+				coreStory.Offset = story.Offset;
+				coreStory.IdEpisode = story.IdEpisode;
+				coreStory.Cached = story.Cached;
+				coreStory.AudioUrl = story.AudioUrl;
+				coreStory.Duration = story.Duration;
+				coreStory.Skippable = story.Skippable;
+				coreStory.Published = story.Published;
+				coreStory.PublishedDateTimeString = story.PublishedDateTimeString;
+				coreStory.DisplayAds = story.DisplayAds;
+				coreStory.IsFavorite = story.IsFavorite;
+				coreStory.RatingCount = story.RatingCount;
+				coreStory.Rating = story.Rating;
+				coreStory.MyRating = story.MyRating;
+				coreStory.Grade = story.Grade;
+				coreStory.Language = story.Language;
+				coreStory.Fiction = story.Fiction;
+				coreStory.ATOS = story.ATOS;
+				coreStory.ARPoints = story.ARPoints;
+				coreStory.Lexile = story.Lexile;
+				coreStory.Consumed = story.Consumed;
+				coreStory.Episodes = eps;
 
-				return droidStory;
+				return coreStory;
 			}
 		
 		#endregion
