@@ -328,7 +328,7 @@ namespace SELRITRO.Tests
 
 				proxy.IsConnected = true;
 				proxy.AddDownloadToQueue (new System.Collections.Generic.List<string> { missing, two });
-				Until (() => DownloadProxy.IsCached (one) && DownloadProxy.IsCached (two) && proxy.IsDownloading == "");
+				Until (() => DownloadProxy.IsCached (one) && DownloadProxy.IsCached (two) && proxy.DownloadingUrl == "");
 				Assert.False (File.Exists (DownloadProxy.GetFilenameForUrl (missing)));
 				Assert.Empty (Directory.GetFiles (Path.GetDirectoryName (DownloadProxy.GetFilenameForUrl (one)), "*.tmp"));
 

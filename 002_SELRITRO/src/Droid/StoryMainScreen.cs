@@ -43,7 +43,7 @@ namespace SELRITRO.Droid
 
         AlertDialog _ratingDialog;
         AlertDialog _bookmarkDialog;
-        AlertDialog _bookmarkLogedInDialog;
+        AlertDialog _bookmarkLoggedInDialog;
         ProgressDialog _lifeCycleDialog;
 
         TextView _btnCancel;
@@ -188,13 +188,12 @@ namespace SELRITRO.Droid
             // still showing when it fires, the screen shows an error and the service is paused.
             Loading.ShowEvent += async (sender, args) =>
             {
-                Action errorMessage = null;
                 // LoadingShowing is read again after the wait, so a dialog that has already closed
                 // triggers no error.
                 await System.Threading.Tasks.Task.Delay(180000);
                 if (LoadingShowing)
                 {
-                    RunOnUiThread(errorMessage = () =>
+                    RunOnUiThread(() =>
                     {
                         BtnPlayPause.SetImageResource(Resource.Drawable.play_icon);
                         PlayingIcon = Resource.Drawable.play_icon;
@@ -202,8 +201,8 @@ namespace SELRITRO.Droid
                     });
                     IsPrepared = false;
                     IsPlaying = false;
-                    var i = new Intent(this, typeof(PlaybackService)).SetAction(PlaybackService.ServicePause);
-                    StartService(i);
+                    var pauseIntent = new Intent(this, typeof(PlaybackService)).SetAction(PlaybackService.ServicePause);
+                    StartService(pauseIntent);
                 }
             };
             LoadingShowing = false;
@@ -253,8 +252,6 @@ namespace SELRITRO.Droid
             SeekBar.Max = 100;
             SeekBar.SetOnSeekBarChangeListener(this);
 
-            App = (WelveVia)Application;
-            
             TxtRemaining.Text = "-00:00:00";
 
             Bookmark1.Visibility = ViewStates.Invisible;
@@ -392,10 +389,10 @@ namespace SELRITRO.Droid
             if (_isNewStory && Story != null)
             {
                 // The service receives all of this story's episode urls for cache cleanup.
-                var toArray = Story.Episodes.Select(s => s.AudioUrl).ToArray();
+                var audioUrls = Story.Episodes.Select(s => s.AudioUrl).ToArray();
                 var intent = new Intent(this, typeof(PlaybackService))
                     .SetAction(PlaybackService.ServiceCacheCleanup)
-                    .PutExtra("urls", toArray);
+                    .PutExtra("urls", audioUrls);
                 StartService(intent);
             }
 
@@ -577,37 +574,37 @@ namespace SELRITRO.Droid
             {
                 // The rating dialog is inflated again on every creation, and _ratingDialog always
                 // holds the latest one.
-                case 4:
-                    var view = LayoutInflater.Inflate(Resource.Layout.CustomRateDialog, null);
-                    _btnCancelRating = view.FindViewById<TextView>(Resource.Id.btnCancelRatingBarDialog);
-                    _btnSubmitRating = view.FindViewById<TextView>(Resource.Id.btnSubmitRatingBarDialog);
+                case WelveVia.RateStoryDialog:
+                    var ratingView = LayoutInflater.Inflate(Resource.Layout.CustomRateDialog, null);
+                    _btnCancelRating = ratingView.FindViewById<TextView>(Resource.Id.btnCancelRatingBarDialog);
+                    _btnSubmitRating = ratingView.FindViewById<TextView>(Resource.Id.btnSubmitRatingBarDialog);
 
                     _btnCancelRating.Click += RatingCancel;
                     _btnSubmitRating.Click += RatingSubmit;
-                    var aa = new AlertDialog.Builder(this);
-                    aa.SetInverseBackgroundForced(true);
-                    aa.SetView(view);
-                    _ratingDialog = aa.Create();
+                    var ratingBuilder = new AlertDialog.Builder(this);
+                    ratingBuilder.SetInverseBackgroundForced(true);
+                    ratingBuilder.SetView(ratingView);
+                    _ratingDialog = ratingBuilder.Create();
                     return _ratingDialog;
 
-                case 5:
+                case WelveVia.StudentLoginDialog:
                     // Dialogs 5 and 6 are built once and reused. Their fields are cleared or
                     // refreshed every time the dialog is created.
                     if (_bookmarkDialog == null)
                     {
-                        var view5 = LayoutInflater.Inflate(Resource.Layout.StudentBookmarkLogin, null);
-                        _btnCancel = view5.FindViewById<TextView>(Resource.Id.btnCancelBookmarkLogin);
-                        _btnAdd = view5.FindViewById<TextView>(Resource.Id.btnAddBookmarkLogin);
-                        _txtId = view5.FindViewById<EditText>(Resource.Id.txtBookmarkLoginId);
-                        _txtPassword = view5.FindViewById<EditText>(Resource.Id.txtBookmarkLoginPassword);
+                        var loginView = LayoutInflater.Inflate(Resource.Layout.StudentBookmarkLogin, null);
+                        _btnCancel = loginView.FindViewById<TextView>(Resource.Id.btnCancelBookmarkLogin);
+                        _btnAdd = loginView.FindViewById<TextView>(Resource.Id.btnAddBookmarkLogin);
+                        _txtId = loginView.FindViewById<EditText>(Resource.Id.txtBookmarkLoginId);
+                        _txtPassword = loginView.FindViewById<EditText>(Resource.Id.txtBookmarkLoginPassword);
 
                         _btnCancel.Click += OnBookmarkLoginCancel;
                         _btnAdd.Click += OnBookmarkLoginAdd;
 
-                        var ab = new AlertDialog.Builder(this);
-                        ab.SetInverseBackgroundForced(true);
-                        ab.SetView(view5);
-                        _bookmarkDialog = ab.Create();
+                        var loginBuilder = new AlertDialog.Builder(this);
+                        loginBuilder.SetInverseBackgroundForced(true);
+                        loginBuilder.SetView(loginView);
+                        _bookmarkDialog = loginBuilder.Create();
                     }
 
                     _txtId.Text = "";
@@ -615,28 +612,28 @@ namespace SELRITRO.Droid
 
                     return _bookmarkDialog;
 
-                case 6:
-                    if (_bookmarkLogedInDialog == null)
+                case WelveVia.StudentLoggedInLoginDialog:
+                    if (_bookmarkLoggedInDialog == null)
                     {
-                        var view6 = LayoutInflater.Inflate(Resource.Layout.StudentLogedIn, null);
+                        var loggedInView = LayoutInflater.Inflate(Resource.Layout.StudentLogedIn, null);
                         // Dialog 6 reassigns _btnCancel and _btnAdd, so after it is built these
                         // fields point at dialog 6's buttons, not dialog 5's.
-                        _btnCancel = view6.FindViewById<TextView>(Resource.Id.btnCancelBookmarkLogin);
-                        _btnAdd = view6.FindViewById<TextView>(Resource.Id.btnAddBookmarkLogin);
-                        _txtCurrentUser = view6.FindViewById<TextView>(Resource.Id.txtCurrentUserName);
-                        _btnChangeUser = view6.FindViewById<TextView>(Resource.Id.btnChangeUser);
-                        _btnCancel.Click += OnBookmarkLogedInCancel;
+                        _btnCancel = loggedInView.FindViewById<TextView>(Resource.Id.btnCancelBookmarkLogin);
+                        _btnAdd = loggedInView.FindViewById<TextView>(Resource.Id.btnAddBookmarkLogin);
+                        _txtCurrentUser = loggedInView.FindViewById<TextView>(Resource.Id.txtCurrentUserName);
+                        _btnChangeUser = loggedInView.FindViewById<TextView>(Resource.Id.btnChangeUser);
+                        _btnCancel.Click += OnBookmarkLoggedInCancel;
                         _btnChangeUser.Click += BtnChangeUserOnClick;
-                        _btnAdd.Click += OnLogedInBookmarkLoginAdd;
+                        _btnAdd.Click += OnLoggedInBookmarkAdd;
 
-                        var ac = new AlertDialog.Builder(this);
-                        ac.SetInverseBackgroundForced(true);
-                        ac.SetView(view6);
-                        _bookmarkLogedInDialog = ac.Create();
+                        var loggedInBuilder = new AlertDialog.Builder(this);
+                        loggedInBuilder.SetInverseBackgroundForced(true);
+                        loggedInBuilder.SetView(loggedInView);
+                        _bookmarkLoggedInDialog = loggedInBuilder.Create();
                     }
                     _txtCurrentUser.Text = App.StudentLogin;
 
-                    return _bookmarkLogedInDialog;
+                    return _bookmarkLoggedInDialog;
 
                 default:
                     return base.OnCreateDialog(id, args);
@@ -650,19 +647,19 @@ namespace SELRITRO.Droid
             if (Story.Episodes.Count < 1 || App.ToastStoryId == Story.Id)
                 return;
 
-            bool stopDialog = true;
-            // stopDialog stays true only when no episode is uncached.
+            bool allCached = true;
+            // allCached stays true only when no episode is uncached.
             foreach (var ep in Story.Episodes.Where(s => !DownloadProxy.IsCached(s.AudioUrl)))
-                stopDialog = false;
+                allCached = false;
 
-            if(!stopDialog)
+            if(!allCached)
             {
-                var toArray = Story.Episodes
+                var uncachedUrls = Story.Episodes
                         .Where(s => !DownloadProxy.IsCached(s.AudioUrl))
                         .Select(s => s.AudioUrl).ToArray();
                 var intent = new Intent(this, typeof(PlaybackService))
                 .SetAction(PlaybackService.ServiceProxyEnqueue)
-                    .PutExtra("urls", toArray);
+                    .PutExtra("urls", uncachedUrls);
 
                 StartService(intent);
             }
@@ -695,8 +692,6 @@ namespace SELRITRO.Droid
 		/// </summary>
 		private async void PlayPauseClick (object sender, EventArgs eventArgs)
 		{
-			Action errorMessage = null;
-
 			var result = false;
 
 			// Clicks are ignored while the loading dialog is showing.
@@ -719,7 +714,7 @@ namespace SELRITRO.Droid
 					result = DownloadProxy.IsCached(audioUrl);
 					if (!result)
 					{
-						RunOnUiThread(errorMessage = () =>
+						RunOnUiThread(() =>
 							{
 								Toast.MakeText(this, "A network connection is required to access this feature. Please check your connection and try again.", ToastLength.Short).Show();
 							});
@@ -775,8 +770,7 @@ namespace SELRITRO.Droid
 					string studentId = null;
 					if (App.StudentId > 0)
 					{
-						var id = App.StudentId;
-						studentId = id.ToString();
+						studentId = App.StudentId.ToString();
 					}
 
 					// Calling getOffset moves the shared baseline even when nothing is queued, so
@@ -823,8 +817,7 @@ namespace SELRITRO.Droid
 						string studentId = null;
 						if (App.StudentId > 0)
 						{
-							var id = App.StudentId;
-							studentId = id.ToString();
+							studentId = App.StudentId.ToString();
 						}
 
 						var offset = getOffset();
@@ -953,9 +946,7 @@ namespace SELRITRO.Droid
                             StoryId = Story.Id
                         });
 
-                    var list = App.Favorites.Stories;
-                    var res = list.Where(s => s.Id != Story.Id).ToList();
-                    App.Favorites.Stories = res;
+                    App.Favorites.Stories = App.Favorites.Stories.Where(s => s.Id != Story.Id).ToList();
                 _btnFavorite.SetImageResource(Resource.Drawable.favorite_empty);
             }
             else
@@ -972,11 +963,10 @@ namespace SELRITRO.Droid
                     // already there.
                     if (App.Favorites.Stories.All(s => s.Id != Story.Id))
                     {
-                        var list = App.Favorites.Stories;
-                        var res = new List<Story> {Story};
-                        res.AddRange(list);
+                        var favorites = new List<Story> {Story};
+                        favorites.AddRange(App.Favorites.Stories);
 
-                        App.Favorites.Stories = res;
+                        App.Favorites.Stories = favorites;
                     }
                 _btnFavorite.SetImageResource(Resource.Drawable.favorite_full);
             }
@@ -998,8 +988,7 @@ namespace SELRITRO.Droid
 
             await App.CheckOnlineStatus(this);
 
-            var studentBookmarksLogin = await App.Services.StudentBookmarkLogin(App.User.Id, username, _txtPassword.Text);
-            var login = studentBookmarksLogin;
+            var login = await App.Services.StudentBookmarkLogin(App.User.Id, username, _txtPassword.Text);
                 
             if (login.Allow)
             {
@@ -1016,17 +1005,17 @@ namespace SELRITRO.Droid
             }
         }
 
-        private async void OnLogedInBookmarkLoginAdd(object sender, EventArgs e)
+        private async void OnLoggedInBookmarkAdd(object sender, EventArgs e)
         {
             await App.CheckOnlineStatus(this);
 
-            _bookmarkLogedInDialog.Dismiss();
+            _bookmarkLoggedInDialog.Dismiss();
             AddBookmark(App.StudentId);
         }
 
         private void BtnChangeUserOnClick(object sender, EventArgs eventArgs)
         {
-            _bookmarkLogedInDialog.Dismiss();
+            _bookmarkLoggedInDialog.Dismiss();
 
             if (_bookmarkDialog != null)
             {
@@ -1034,12 +1023,12 @@ namespace SELRITRO.Droid
                 _txtPassword.Text = "";
             }
 
-            ShowDialog(5);
+            ShowDialog(WelveVia.StudentLoginDialog);
         }
 
-        private void OnBookmarkLogedInCancel(object sender, EventArgs e)
+        private void OnBookmarkLoggedInCancel(object sender, EventArgs e)
         {
-            _bookmarkLogedInDialog.Dismiss();
+            _bookmarkLoggedInDialog.Dismiss();
         }
 
         private void OnBookmarkLoginCancel(object sender, EventArgs e)
@@ -1049,7 +1038,7 @@ namespace SELRITRO.Droid
 
         private void RateThisClick(object sender, EventArgs eventArgs)
         {
-            ShowDialog(4);
+            ShowDialog(WelveVia.RateStoryDialog);
         }
 
         private async void RatingSubmit(object sender, EventArgs e)
@@ -1081,7 +1070,7 @@ namespace SELRITRO.Droid
                 {
                     _txtRatings.Text = string.Format("{0} Ratings", Story.Ratings + 1);
                 }
-                Android.Widget.Toast.MakeText(this, GetString(Resource.String.RatingAcknowledgement), ToastLength.Long).Show();
+                Toast.MakeText(this, GetString(Resource.String.RatingAcknowledgement), ToastLength.Long).Show();
             }
 
         }
@@ -1111,15 +1100,15 @@ namespace SELRITRO.Droid
                             _txtPassword.Text = "";
                         }
 
-                        ShowDialog(5);
+                        ShowDialog(WelveVia.StudentLoginDialog);
                     }
                     else
                     {
                         // The dialog is created once; a changed student is shown on it here.
-                        if (_bookmarkLogedInDialog != null)
+                        if (_bookmarkLoggedInDialog != null)
                             _txtCurrentUser.Text = App.StudentLogin;
 
-                        ShowDialog(6);
+                        ShowDialog(WelveVia.StudentLoggedInLoginDialog);
                     }
                 }
                 else
@@ -1156,7 +1145,7 @@ namespace SELRITRO.Droid
             // to the first episode's id when that id is 0.
             if (Story.Episodes.Count > 0 && Segment > 0)
                 episodeId = Story.Episodes[Segment].Id;
-            else if (episodeId == 0 & Story.Episodes.Count == 1)
+            else if (episodeId == 0 && Story.Episodes.Count == 1)
                 episodeId = Story.Episodes[0].Id;
 
             // Duration is an int, and 0 until the player reports it; the mark then goes at the
@@ -1185,7 +1174,7 @@ namespace SELRITRO.Droid
                     bookmark.Offset = CurrentPosition;
                 }
 
-                Android.Widget.Toast.MakeText(this, "Your Bookmark has been saved!", ToastLength.Short).Show();
+                Toast.MakeText(this, "Your Bookmark has been saved!", ToastLength.Short).Show();
             }
             else
             {
@@ -1219,11 +1208,10 @@ namespace SELRITRO.Droid
             var barWidth = loc2[0] - loc1[0];
 
             var bmark = new ImageView(this);
-            var layout = new RelativeLayout.LayoutParams(-2,-2);
+            var layoutParams = new RelativeLayout.LayoutParams(-2,-2);
             // The percent may be a fraction below 1 or a value on a 0 to 100 scale. Example: 0.25
             // and 25 both place the mark a quarter of the way between the two anchor images.
-            var leftMargin = (int)Math.Round(barWidth * (percent < 1 ? percent : percent / 100));
-            layout.LeftMargin = leftMargin;
+            layoutParams.LeftMargin = (int)Math.Round(barWidth * (percent < 1 ? percent : percent / 100));
             bmark.Visibility = ViewStates.Visible;
             bmark.SetImageResource(Resource.Drawable.bookmark);
 
@@ -1233,7 +1221,7 @@ namespace SELRITRO.Droid
             
             // The view is added on the UI thread because this method can be called from a receiver
             // or after an await.
-            RunOnUiThread(() => BookmarkContainer.AddView(bmark, layout));
+            RunOnUiThread(() => BookmarkContainer.AddView(bmark, layoutParams));
                 
             return;
         }
@@ -1241,9 +1229,9 @@ namespace SELRITRO.Droid
         public void ClearBookmarks()
         {
             Bookmarks.Clear();
-            foreach(var marks in BookmarkViews)
+            foreach(var mark in BookmarkViews)
             {
-                BookmarkContainer.RemoveView(marks);
+                BookmarkContainer.RemoveView(mark);
             }
             BookmarkViews.Clear();
         }
@@ -1254,7 +1242,7 @@ namespace SELRITRO.Droid
             // The drag position is held at least 10000 below the maximum. With a maximum of 100,
             // as set in OnCreate, that limit is negative, so the clamp only makes sense once the
             // maximum has been raised to the track length.
-            if (!(progress < SeekBar.Max - 10000))
+            if (progress >= SeekBar.Max - 10000)
             {
                 progress = SeekBar.Max - 10000;
             }

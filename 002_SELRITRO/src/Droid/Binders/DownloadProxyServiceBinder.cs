@@ -8,16 +8,16 @@ namespace SELRITRO.Droid.Binders
 	/// </summary>
 	public class DownloadProxyServiceBinder : Binder
 	{
-        readonly DownloadProxy _service;
+        readonly DownloadProxy _proxy;
 
-        public DownloadProxyServiceBinder(DownloadProxy service)
+        public DownloadProxyServiceBinder(DownloadProxy proxy)
         {
-            _service = service;
+            _proxy = proxy;
         }
 
         public DownloadProxy GetService()
         {
-            return _service;
+            return _proxy;
         }
     }
 }

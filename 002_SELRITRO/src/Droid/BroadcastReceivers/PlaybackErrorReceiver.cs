@@ -43,25 +43,25 @@ namespace SELRITRO.Droid.BroadcastReceivers
 
             switch (errorType)
             {
-                case 1:
+                case (int)PlaybackService.PlaybackServiceError.Playback:
                     message = _activity.GetString(Resource.String.playback_error_by_no_memory);
                     _activity.IsPrepared = false;
                     _activity.IsPlaying = false;
                     _activity.PlayClick = 0;
                     break;
-                case 0:
+                case (int)PlaybackService.PlaybackServiceError.Connection:
                     message = _activity.GetString(Resource.String.playback_error_by_server_down);
                     _activity.IsPrepared = false;
                     _activity.IsPlaying = false;
                     _activity.PlayClick = 0;
                     break;
-                case 2:
+                case (int)PlaybackService.PlaybackServiceError.InvalidPlayable:
                     message = _activity.GetString(Resource.String.playback_error_by_unsupported);
                     _activity.ClearPlayer();
                     break;
                 // Premium-only failure: handled entirely here and returns early, skipping the
                 // error count check and the intent disposal below.
-                case 3:
+                case (int)PlaybackService.PlaybackServiceError.IsDisconnected:
                     var episodeId = intent.GetIntExtra("EpisodeId", 0);
                     message = _activity.GetString(Resource.String.playback_error_by_server_down);
                     _activity.ClearPlayer();
@@ -70,8 +70,7 @@ namespace SELRITRO.Droid.BroadcastReceivers
                     _activity.IsPlaying = false;
                     _activity.PlayClick = 0;
                     // The play button views are only reset through RunOnUiThread.
-                    Action CloseActionReset = () => ResetPlayButton();
-                    this._activity.RunOnUiThread(CloseActionReset);
+                    _activity.RunOnUiThread(ResetPlayButton);
 
                     var action = new AsyncAction
                     {
@@ -84,8 +83,8 @@ namespace SELRITRO.Droid.BroadcastReceivers
                         TotalListeningTime = (int)(DateTime.Now.Subtract(_activity.App.StartedPlaying.Value)).TotalSeconds
                     };
                     action.StudentId = (_activity.App.StudentId).ToString();
-                    await this._activity.App.AsyncActions.AddAction(action);
-                    _activity.ListenTime = new DateTime?();
+                    await _activity.App.AsyncActions.AddAction(action);
+                    _activity.ListenTime = null;
                     return;
             }
             
@@ -100,14 +99,14 @@ namespace SELRITRO.Droid.BroadcastReceivers
                     {
                         // The button is reset only while nothing is prepared or the loading dialog
                         // is still up, so an active play control is left alone.
-                        if (this._activity.IsPrepared == false || this._activity.Loading.IsShowing)
+                        if (_activity.IsPrepared == false || _activity.Loading.IsShowing)
                         {
-                            this._activity.PlayingIcon = Resource.Drawable.mm_play;
-                            this._activity.BtnPlayPause.SetImageResource(Resource.Drawable.mm_play);
-                            this._activity.PrgPlayPause.Visibility = ViewStates.Gone;
-                            this._activity.BtnPlayPause.Visibility = ViewStates.Visible;
-                            this._activity.Loading.Hide();
-                            this._activity.LoadingShowing = false;
+                            _activity.PlayingIcon = Resource.Drawable.mm_play;
+                            _activity.BtnPlayPause.SetImageResource(Resource.Drawable.mm_play);
+                            _activity.PrgPlayPause.Visibility = ViewStates.Gone;
+                            _activity.BtnPlayPause.Visibility = ViewStates.Visible;
+                            _activity.Loading.Hide();
+                            _activity.LoadingShowing = false;
                         }
 
                         var i = new Intent(_activity, typeof(PlaybackService));

@@ -38,15 +38,15 @@ namespace SELRITRO.Droid.BroadcastReceivers {
         {
             try
             {
-                var tmpResult = string.Empty;
+                var message = string.Empty;
                 var currentAction = intent.GetStringExtra(PlaybackService.ExtraCurrentAction);
                 // A network pause resets the prepared, playing and click state. It returns before
                 // any extras are read, so position and duration from this intent are ignored.
                 if (currentAction == "NetworkPause")
                 {
-                    tmpResult = _activity.GetString(Resource.String.audio_paused_network);
+                    message = _activity.GetString(Resource.String.audio_paused_network);
                     _activity.ClearPlayer();
-                    Toast.MakeText(_activity, tmpResult, ToastLength.Long).Show();
+                    Toast.MakeText(_activity, message, ToastLength.Long).Show();
                     _activity.IsPrepared = false;
                     _activity.IsPlaying = false;
                     // Zero takes the play/pause button out of its two-step click handshake, so a
@@ -85,11 +85,11 @@ namespace SELRITRO.Droid.BroadcastReceivers {
 
                 if (intent.HasExtra(PlaybackService.ExtraMessage))
                 {
-                    tmpResult = intent.GetStringExtra(PlaybackService.ExtraMessage);
+                    message = intent.GetStringExtra(PlaybackService.ExtraMessage);
                 }
 
                 // Poll for next Episode if current Episode/Story complete
-                if (!string.IsNullOrEmpty(tmpResult) && tmpResult.Equals(PlaybackService.MessageComplete))
+                if (!string.IsNullOrEmpty(message) && message.Equals(PlaybackService.MessageComplete))
                 {
                     if (_activity.App.StartedPlaying.HasValue)
                     {
@@ -226,9 +226,9 @@ namespace SELRITRO.Droid.BroadcastReceivers {
                 _activity.IsPrepared = intent.GetBooleanExtra(PlaybackService.ExtraIsPrepared, false);
                 var intentSegment = 0;
 
-                if (intent.HasExtra(PlaybackService.ExtraIsSegment))
+                if (intent.HasExtra(PlaybackService.ExtraCurrentSegment))
                 {
-                    intentSegment = intent.GetIntExtra(PlaybackService.ExtraIsSegment, 0);
+                    intentSegment = intent.GetIntExtra(PlaybackService.ExtraCurrentSegment, 0);
                 }
 
                 // Set Elapsed & Remaining
@@ -237,15 +237,15 @@ namespace SELRITRO.Droid.BroadcastReceivers {
                 var isVisibleControls = false;
                 // Segment controls only apply when the story has more than one episode.
                 var hasSegments = _activity.Story.Episodes.Count > 1;
-                var showBookmark = false;
-                var hideBookmark = false;
+                var updateBookmark = false;
+                var hasBookmark = false;
                 var offset = 0;
 
                 if (_activity.Duration > 0 && _activity.IsPrepared)
                 {
                     // The segment number reported by the service wins over the screen's value, but
                     // only once the player is prepared with a positive duration.
-                    if (!(_activity.Segment == intentSegment))
+                    if (_activity.Segment != intentSegment)
                     {
                         _activity.Segment = intentSegment;
                     }
@@ -291,19 +291,19 @@ namespace SELRITRO.Droid.BroadcastReceivers {
                     _activity.App.Bookmarks.Stories != null && _activity.App.Bookmarks.Stories.Count > 0 &&
                     _activity.App.Bookmarks.Stories.Any(s => s.Id == _activity.Story.Id))
                 {
-                    var tmp = _activity.App.Bookmarks.Stories.First(s => s.Id == _activity.Story.Id);
+                    var storyBookmark = _activity.App.Bookmarks.Stories.First(s => s.Id == _activity.Story.Id);
                     // In a story with several segments, only a bookmark on the current segment's
-                    // episode counts. Without one, tmp becomes null.
+                    // episode counts. Without one, storyBookmark becomes null.
                     if (_activity.Story.Episodes.Count > 1)
                     {
                         if (_activity.App.Bookmarks.Stories.Any(
                             s => s.Id == _activity.Story.Id && s.Episode == _activity.Story.Episodes[_activity.Segment].Id))
                         {
-                            tmp = _activity.App.Bookmarks.Stories.First(s => s.Id == _activity.Story.Id && s.Episode == _activity.Story.Episodes[_activity.Segment].Id);
+                            storyBookmark = _activity.App.Bookmarks.Stories.First(s => s.Id == _activity.Story.Id && s.Episode == _activity.Story.Episodes[_activity.Segment].Id);
                         }
                         else
                         {
-                            tmp = null;
+                            storyBookmark = null;
                         }
                     }
 
@@ -311,29 +311,29 @@ namespace SELRITRO.Droid.BroadcastReceivers {
                     // whatever episode it names.
                     if (_activity.Story != null && _activity.Story.Episodes.Count <= 1)
                     {
-                        offset = tmp.Offset;
-                        showBookmark = true;
-                        hideBookmark = true;
+                        offset = storyBookmark.Offset;
+                        updateBookmark = true;
+                        hasBookmark = true;
                     }
-                    else if (tmp != null && _activity.Story.Episodes[_activity.Segment].Id == tmp.Episode)
+                    else if (storyBookmark != null && _activity.Story.Episodes[_activity.Segment].Id == storyBookmark.Episode)
                     {
-                        offset = tmp.Offset;
-                        showBookmark = true;
-                        hideBookmark = true;
+                        offset = storyBookmark.Offset;
+                        updateBookmark = true;
+                        hasBookmark = true;
                     }
 
                     // When there is no bookmark for this segment but a marker is still drawn,
-                    // showBookmark with hideBookmark false makes the code below clear it.
-                    if (!hideBookmark && _activity.Bookmark1.Visibility == ViewStates.Visible)
+                    // updateBookmark with hasBookmark false makes the code below clear it.
+                    if (!hasBookmark && _activity.Bookmark1.Visibility == ViewStates.Visible)
                     {
-                        showBookmark = true;
-                        hideBookmark = false;
+                        updateBookmark = true;
+                        hasBookmark = false;
                     }
                 }
                 else if (_activity.Bookmark1.Visibility == ViewStates.Visible)
                 {
-                    showBookmark = true;
-                    hideBookmark = false;
+                    updateBookmark = true;
+                    hasBookmark = false;
                 }
 
                 //Set Active Story - when returning to Story Main Screen after navigating away
@@ -350,7 +350,7 @@ namespace SELRITRO.Droid.BroadcastReceivers {
                 {
                     _activity.App.IsPlaying = _activity.IsPlaying;
                 }
-                else if (!string.IsNullOrEmpty(tmpResult) && tmpResult.Equals(PlaybackService.MessageComplete))
+                else if (!string.IsNullOrEmpty(message) && message.Equals(PlaybackService.MessageComplete))
                 {
                     _activity.App.IsPlaying = false;
                 }
@@ -397,9 +397,9 @@ namespace SELRITRO.Droid.BroadcastReceivers {
                     _activity.SegmentControls.Visibility = ViewStates.Gone;
                 }
 
-                if (showBookmark)
+                if (updateBookmark)
                 {
-                    if (hideBookmark)
+                    if (hasBookmark)
                     {
                         // The bookmark is placed as a fraction of the bar. For example, offset
                         // 30000 on max 120000 gives 0.25.
@@ -435,11 +435,11 @@ namespace SELRITRO.Droid.BroadcastReceivers {
                         _activity.PrgPlayPause.Visibility = ViewStates.Gone;
                     }
                 }
-                else if (_activity.IsPlaying && !(_activity.PlayingIcon == Resource.Drawable.btn_pause))
+                else if (_activity.IsPlaying && _activity.PlayingIcon != Resource.Drawable.btn_pause)
                 {
                     _activity.BtnPlayPause.SetImageResource(Resource.Drawable.btn_pause);
                 }
-                else if (!_activity.IsPlaying && !(_activity.PlayingIcon == Resource.Drawable.btn_play))
+                else if (!_activity.IsPlaying && _activity.PlayingIcon != Resource.Drawable.btn_play)
                 {
                     _activity.BtnPlayPause.SetImageResource(Resource.Drawable.btn_play);
                 }
@@ -480,8 +480,8 @@ namespace SELRITRO.Droid.BroadcastReceivers {
                                 studentId = _activity.App.StudentId.ToString();
                             }
 
-                            var offset_2 = _activity.getOffset();
-                            if (offset_2 > 0)
+                            var usageOffset = _activity.getOffset();
+                            if (usageOffset > 0)
                             {
                                 await _activity.App.AsyncActions.AddAction(new AsyncAction()
                                 {
@@ -490,7 +490,7 @@ namespace SELRITRO.Droid.BroadcastReceivers {
                                     UserId = _activity.App.User.Id,
                                     StoryId = _activity.Story.Id,
                                     EpisodeId = episodeId,
-                                    Offset = offset_2,
+                                    Offset = usageOffset,
                                     TotalListeningTime =
                                         (int) DateTime.Now.Subtract(_activity.App.StartedPlaying.Value).TotalSeconds,
                                     StudentId = studentId

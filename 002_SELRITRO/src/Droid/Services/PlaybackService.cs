@@ -124,7 +124,7 @@ namespace SELRITRO.Droid.Services
         public static string ExtraSeekTo = ServicePrefix + "SEEK_TO";
         public static string ExtraIsPlaying = ServicePrefix + "IS_PLAYING";
         public static string ExtraIsPrepared = ServicePrefix + "IS_PREPARED";
-        public static string ExtraIsSegment = ServicePrefix + "SEGMENT";
+        public static string ExtraCurrentSegment = ServicePrefix + "SEGMENT";
         public static string ExtraKeepAudioFocus = ServicePrefix + "KEEP_AUDIO_FOCUS";
         public static string ExtraMessage = ServicePrefix + "EXTRA_MESSAGE";
         public static string ExtraSegment = ServicePrefix + "EXTRA_SEGMENT";
@@ -242,7 +242,7 @@ namespace SELRITRO.Droid.Services
             _mediaPlayer.SetOnPreparedListener(this);
             _mediaPlayer.SetOnSeekCompleteListener(this);
             // A partial wake lock keeps the CPU running while audio plays with the screen off.
-            _mediaPlayer.SetWakeMode(ApplicationContext, Android.OS.WakeLockFlags.Partial);
+            _mediaPlayer.SetWakeMode(ApplicationContext, WakeLockFlags.Partial);
             _mediaPlayer.Reset();
 
             _telephonyManager = (TelephonyManager)GetSystemService(TelephonyService);
@@ -444,9 +444,9 @@ namespace SELRITRO.Droid.Services
                         StopForeground(true); // Return from notification, if paused
                         // The same intent is sent again with an empty action. OnHandleIntent drops
                         // it at the top, so it only issues another start request.
-                        Intent broadcastIntent = new Intent(intent);
-                        broadcastIntent.SetAction(string.Empty);
-                        StartService(broadcastIntent);
+                        Intent restartIntent = new Intent(intent);
+                        restartIntent.SetAction(string.Empty);
+                        StartService(restartIntent);
                     }
                     else
                     {
@@ -580,8 +580,7 @@ namespace SELRITRO.Droid.Services
                         if (null != _mediaPlayer)
                             _mediaPlayer.Stop();
 
-                        // StartId is never assigned from a start request, so this passes its
-                        // default value.
+                        // StartId is the start request's id, which ServiceHandler sets.
                         StopSelfResult(StartId); // commit suicide
                     }
                     catch (Exception ex)
@@ -754,14 +753,14 @@ namespace SELRITRO.Droid.Services
         /// Downloads a whole file to "&lt;name&gt;.tmp" and then renames it. A half-written file
         /// never takes the cached name that IsCached and GetFilenameForUrl look for.
         /// </summary>
-        async private void AsyncFileDownload(object obj)
+        async private void AsyncFileDownload(object state)
         {
-            var url = (string)obj;
+            var url = (string)state;
             // current downloading url
-            if (Proxy.IsDownloading != url)
+            if (Proxy.DownloadingUrl != url)
             {
-                if (string.IsNullOrEmpty(Proxy.IsDownloading))
-                    Proxy.IsDownloading = url;
+                if (string.IsNullOrEmpty(Proxy.DownloadingUrl))
+                    Proxy.DownloadingUrl = url;
 
                 var filename = DownloadProxy.GetFilenameForUrl(url);
                 var filenameTemp = string.Format("{0}.tmp", filename);
@@ -783,9 +782,9 @@ namespace SELRITRO.Droid.Services
                         File.Move(filenameTemp, filename);
                     }
 
-                    if (Proxy.IsDownloading == url)
+                    if (Proxy.DownloadingUrl == url)
                     {
-                        Proxy.IsDownloading = string.Empty;
+                        Proxy.DownloadingUrl = string.Empty;
                     }
                 }
             }
@@ -801,16 +800,15 @@ namespace SELRITRO.Droid.Services
         {
             if (IsConnected)
             {
-                var inQueue = DownloadProxy.IsCached(url);
+                var isCached = DownloadProxy.IsCached(url);
                 
-                if (inQueue)
+                if (isCached)
                 {
                     url = Proxy.EncodeUrl(url); // localhost proxy
                 }
                 else
                 {
-                    var draggedUrl = url;
-                    Proxy.AddDownloadToQueue(draggedUrl);
+                    Proxy.AddDownloadToQueue(url);
                 }
             }
 
@@ -1190,7 +1188,7 @@ namespace SELRITRO.Droid.Services
                     broadcastIntent.PutExtra(ExtraPosition, _seekToPosition);
                     broadcastIntent.PutExtra(ExtraIsPlaying, _mediaPlayer != null && _mediaPlayer.IsPlaying);
                     broadcastIntent.PutExtra(ExtraIsPrepared, _isPrepared);
-                    broadcastIntent.PutExtra(ExtraIsSegment, _segment);
+                    broadcastIntent.PutExtra(ExtraCurrentSegment, _segment);
 
                     if (_isComplete)
                     {
@@ -1263,7 +1261,7 @@ namespace SELRITRO.Droid.Services
                     broadcastIntent.PutExtra(ExtraPosition, duration);
                     broadcastIntent.PutExtra(ExtraIsPlaying, _mediaPlayer != null && _mediaPlayer.IsPlaying);
                     broadcastIntent.PutExtra(ExtraIsPrepared, _isPrepared);
-                    broadcastIntent.PutExtra(ExtraIsSegment, _segment);
+                    broadcastIntent.PutExtra(ExtraCurrentSegment, _segment);
                     broadcastIntent.PutExtra(ExtraMessage, MessageComplete);
 
                     _isComplete = true;

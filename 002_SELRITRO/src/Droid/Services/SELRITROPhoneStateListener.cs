@@ -26,7 +26,7 @@ namespace SELRITRO.Droid.Services
                 case CallState.Ringing:
                 case CallState.Offhook:
                     // Only playback this listener paused is marked, so Idle never resumes audio
-                    // the listener had paused.
+                    // the listener had not paused.
                     if (_playback.IsPlaying())
                     {
                         _playback.Pause();

@@ -28,7 +28,7 @@ namespace SELRITRO.Droid.Utils
 
 		public DownloadProxy(Context context)
 		{
-			IsDownloading = string.Empty;
+			DownloadingUrl = string.Empty;
 		}
 
 		/// <summary>
@@ -48,7 +48,7 @@ namespace SELRITRO.Droid.Utils
 		/// <summary>
 		/// The URL being fetched, empty when idle.
 		/// </summary>
-		public string IsDownloading { get; set; }
+		public string DownloadingUrl { get; set; }
 
 		/// <summary>
 		/// Opens the cache folder and the local listener on a free port, and starts the download worker.
@@ -191,7 +191,7 @@ namespace SELRITRO.Droid.Utils
 			if (File.Exists(filename))
 				return;
 
-			IsDownloading = url;
+			DownloadingUrl = url;
 			try
 			{
 				File.Delete(filenameTemp);
@@ -224,8 +224,8 @@ namespace SELRITRO.Droid.Utils
 			}
 			finally
 			{
-				if (IsDownloading == url)
-					IsDownloading = string.Empty;
+				if (DownloadingUrl == url)
+					DownloadingUrl = string.Empty;
 			}
 		}
 
