@@ -164,7 +164,7 @@ namespace SELRITRO.Droid
 			var history = slidingMenu.FindViewById<Button>(Resource.Id.history_btn);
 			var favorite = slidingMenu.FindViewById<Button>(Resource.Id.subscribed_btn);
 			var bookmark = slidingMenu.FindViewById<Button>(Resource.Id.bookmarked_btn);
-			var search1 = slidingMenu.FindViewById<Button>(Resource.Id.search_btn);
+			var search = slidingMenu.FindViewById<Button>(Resource.Id.search_btn);
 			var email = slidingMenu.FindViewById<Button> (Resource.Id.email_us);
 
 			// The update button is always shown and is not given a handler here.
@@ -295,7 +295,7 @@ namespace SELRITRO.Droid
 
 							// The cast yields null if the service is not a NotificationManager;
 							// CancelAll would then throw.
-							var notificationManager = activity.GetSystemService ("notification") as NotificationManager;	
+							var notificationManager = activity.GetSystemService (Context.NotificationService) as NotificationManager;	
 							notificationManager.CancelAll (); 
 
 					var intent = new Intent(activity, typeof(PlaybackService));
@@ -369,14 +369,14 @@ namespace SELRITRO.Droid
 			try {
 			if (Expired)
 			{
-				search1.Visibility = ViewStates.Gone;
-				using (var search1Bar = activity.FindViewById<Android.Views.View>(Resource.Id.search_bar))
+				search.Visibility = ViewStates.Gone;
+				using (var searchBar = activity.FindViewById<Android.Views.View>(Resource.Id.search_bar))
 				{
-					search1Bar.Visibility = ViewStates.Gone; 
+					searchBar.Visibility = ViewStates.Gone; 
 				}
 			}
 			else {
-			search1.Click += delegate { activity.StartActivity(typeof(Search)); };
+			search.Click += delegate { activity.StartActivity(typeof(Search)); };
 			}
 			}
 			catch(Java.Lang.Exception ex)
@@ -583,9 +583,9 @@ namespace SELRITRO.Droid
 
 			// Other screens listening on the local broadcast manager receive "logout" in the
 			// "message" extra.
-			var intent2 = new Intent("com.welvevia.application-message");
-			intent2.PutExtra("message", "logout");
-			LocalBroadcastManager.GetInstance(activity).SendBroadcast(intent2);
+			var messageIntent = new Intent("com.welvevia.application-message");
+			messageIntent.PutExtra("message", "logout");
+			LocalBroadcastManager.GetInstance(activity).SendBroadcast(messageIntent);
 
 			var i = new Intent (activity, typeof(RegistrtaionLogin));
 			i.SetFlags (ActivityFlags.ClearTop);

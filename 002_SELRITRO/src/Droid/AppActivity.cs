@@ -7,7 +7,7 @@ namespace SELRITRO.Droid
     using Android.Views;
     using Android.Widget;
 
-    using global::SlidingMenuSharp.App;
+    using SlidingMenuSharp.App;
 
     using SELRITRO.Droid.BroadcastReceivers;
     using SELRITRO.Droid.Services;
@@ -116,33 +116,33 @@ namespace SELRITRO.Droid
                     return _offlineQuit;
                 
                 case AppDialogIDs.RETRY_OFFLINE:
-                    View layout2 = LayoutInflater.Inflate(Resource.Layout.offline, null);
-                    var tvRetryOffline = layout2.FindViewById<TextView>(Resource.Id.tvRetryOffline);
-                    var tvQuitOffline2 = layout2.FindViewById<TextView>(Resource.Id.tvContinueOffline);
+                    View retryLayout = LayoutInflater.Inflate(Resource.Layout.offline, null);
+                    var tvRetryOffline = retryLayout.FindViewById<TextView>(Resource.Id.tvRetryOffline);
+                    var tvRetryQuitOffline = retryLayout.FindViewById<TextView>(Resource.Id.tvContinueOffline);
                     tvRetryOffline.Click += OnOfflineRetry;
-                    tvQuitOffline2.Click += OnOfflineQuit;
+                    tvRetryQuitOffline.Click += OnOfflineQuit;
                     AlertDialog.Builder builder = new AlertDialog.Builder(this);
                     builder.SetInverseBackgroundForced(true);
                     builder.SetCancelable(false);
-                    builder.SetView(layout2);
+                    builder.SetView(retryLayout);
                     // Stored on the app object rather than the activity, so OnOfflineRetry can
                     // dismiss it through _app.
                     _app.OfflineRetryDialog = builder.Create();
                     return _app.OfflineRetryDialog;
                 
                 case AppDialogIDs.ERROR:
-                    View layout3 = LayoutInflater.Inflate(Resource.Layout.subscribe_error, null);
-                    var tvSubscribeErrorOk = layout3.FindViewById<TextView>(Resource.Id.tvSubscribeErrorOk);
-                    var tvMessage = layout3.FindViewById<TextView>(Resource.Id.tvSubscribeErrorMessage);
+                    View errorLayout = LayoutInflater.Inflate(Resource.Layout.subscribe_error, null);
+                    var tvSubscribeErrorOk = errorLayout.FindViewById<TextView>(Resource.Id.tvSubscribeErrorOk);
+                    var tvMessage = errorLayout.FindViewById<TextView>(Resource.Id.tvSubscribeErrorMessage);
                     tvMessage.Text = _app.txtSubscribeErrorMessage;
                     tvSubscribeErrorOk.Click += OnSubscribeErrorOk;
-                    AlertDialog.Builder builder2 = new AlertDialog.Builder(this);
-                    builder2.SetInverseBackgroundForced(true);
-                    builder2.SetCancelable(false);
-                    builder2.SetView(layout3);
+                    AlertDialog.Builder errorBuilder = new AlertDialog.Builder(this);
+                    errorBuilder.SetInverseBackgroundForced(true);
+                    errorBuilder.SetCancelable(false);
+                    errorBuilder.SetView(errorLayout);
                     // The error dialog has its own field, so the retry dialog's Dismiss calls
                     // through _app never act on it.
-                    _subscribeError = builder2.Create();
+                    _subscribeError = errorBuilder.Create();
                     return _subscribeError;
                 default:
                     return base.OnCreateDialog(id, args);

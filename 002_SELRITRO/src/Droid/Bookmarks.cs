@@ -27,7 +27,7 @@ namespace SELRITRO.Droid
         {
             base.OnCreate(bundle);
 
-            Window.SetFormat(global::Android.Graphics.Format.Rgba8888);
+            Window.SetFormat(Android.Graphics.Format.Rgba8888);
 
             Window.AddFlags(WindowManagerFlags.Dither);
 
@@ -145,20 +145,20 @@ namespace SELRITRO.Droid
             var story = ((StoryItemAdapter)l.Adapter).GetStory(position);
             // If the saved episode id is not found among the story's episodes, or the story has
             // none, playback starts from index 0.
-            int ep = 0;
+            int segment = 0;
             if (story.Episodes.Count > 0)
             {
                 for (int i = 0; i < story.Episodes.Count; i++)
                 {
                     if (story.Episodes[i].Id == story.Episode)
                     {
-                        ep = i;
+                        segment = i;
                         break;
                     }
                 }
             }
             // story.Offset is passed so playback resumes where it stopped.
-            this.Playstory(story.Id, story.Episode, ep, true, story.Offset);
+            this.Playstory(story.Id, story.Episode, segment, true, story.Offset);
         }
 
         protected override Dialog OnCreateDialog(int id, Bundle args)
@@ -166,9 +166,9 @@ namespace SELRITRO.Droid
 
             switch (id)
             {
-                // Dialog id 2 is the delete confirmation; the view is built once here and its
+                // DeleteBookmarkFavoritesDialog is the delete confirmation; the view is built once here and its
                 // buttons are wired to CancelDialog and DeleteDialog.
-                case 2:
+                case WelveVia.DeleteBookmarkFavoritesDialog:
                     using(var builder = new AlertDialog.Builder(this)) {
                         using(var view = LayoutInflater.Inflate(Resource.Layout.BookmarkDelete, null)) {
 

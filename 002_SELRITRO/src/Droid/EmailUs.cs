@@ -12,7 +12,7 @@ using SELRITRO.Droid.DAL;
 
 namespace SELRITRO.Droid
 {
-	[Activity(Theme = "@style/Theme.SELRITRO", ScreenOrientation = global::Android.Content.PM.ScreenOrientation.Portrait)]
+	[Activity(Theme = "@style/Theme.SELRITRO", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
 	public class EmailUs : AppActivity
 	{
 		private static readonly string LogTag = typeof (EmailUs).Name;
@@ -83,7 +83,7 @@ namespace SELRITRO.Droid
 					// check network
 					await app.CheckOnlineStatus(this);
 
-					ProgressDialog searchProgress = ProgressDialog.Show(this, "Processing", "Please Wait...", false);
+					ProgressDialog sendProgress = ProgressDialog.Show(this, "Processing", "Please Wait...", false);
 
 					const string deviceModel = "Android";
 					string appVersion = Resources.GetString(Resource.String.appVersion);
@@ -94,13 +94,13 @@ namespace SELRITRO.Droid
 					// after the call returns.
 					if(!result)
 					{
-						searchProgress.Hide();
+						sendProgress.Hide();
 						this.Alert("There was an error while sending your email, please try again later.");
 					}
 					else
 					{
 						// dismiss popup
-						searchProgress.Hide();
+						sendProgress.Hide();
 
 						// show toast
 						Toast.MakeText(ApplicationContext, "Feedback sent. Thank you!", ToastLength.Long).Show();

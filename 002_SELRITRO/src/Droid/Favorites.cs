@@ -11,7 +11,7 @@ using SELRITRO.Droid.Adapters;
 
 namespace SELRITRO.Droid
 {
-	[Activity(Theme = "@style/Theme.SELRITRO", ScreenOrientation = global::Android.Content.PM.ScreenOrientation.Portrait)]
+	[Activity(Theme = "@style/Theme.SELRITRO", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
 	public class Favorites : DeleteList
 	{
 		private AlertDialog _deleteDialog;
@@ -60,7 +60,7 @@ namespace SELRITRO.Droid
 			{
 				// Dialog id 2 is the delete confirmation; the built dialog is kept in
 				// _deleteDialog so the click handlers can dismiss it.
-				case 2:
+				case WelveVia.DeleteBookmarkFavoritesDialog:
 					using (var deleteDialog = new AlertDialog.Builder(this))
 					{
 						using (var layout = LayoutInflater.Inflate(Resource.Layout.DeleteStory, null))
@@ -106,7 +106,7 @@ namespace SELRITRO.Droid
 			await App.CheckOnlineStatus(this);
 
 			// remove from db
-			var deleteResult = await App.Services.RemoveFavorite(App.User.Id, story.Id);
+			await App.Services.RemoveFavorite(App.User.Id, story.Id);
 			// Removed from the shared collection as well as the adapter so other screens and the
 			// empty check see the same contents.
 			App.Favorites.Stories.Remove(story);	// remove from collection

@@ -10,7 +10,7 @@ using Story = SELRITRO.Core.Models.Story;
 
 namespace SELRITRO.Droid
 {
-	[Activity(Theme = "@style/Theme.SELRITRO", ScreenOrientation = global::Android.Content.PM.ScreenOrientation.Portrait)]
+	[Activity(Theme = "@style/Theme.SELRITRO", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
 	public class History : TitleList
 	{
 		/// <summary>

@@ -21,7 +21,7 @@ using Java.Util;
 
 namespace SELRITRO.Droid
 {
-	[Android.App.ActivityAttribute(Theme = "@style/Theme.SELRITRO", MainLauncher=true, ClearTaskOnLaunch=false, NoHistory=true, ScreenOrientation=ScreenOrientation.Portrait, Icon="@drawable/icon")]
+	[Activity(Theme = "@style/Theme.SELRITRO", MainLauncher=true, ClearTaskOnLaunch=false, NoHistory=true, ScreenOrientation=ScreenOrientation.Portrait, Icon="@drawable/icon")]
 	public class Loading : Activity
 	{
 		string _macAddress;
@@ -63,11 +63,10 @@ namespace SELRITRO.Droid
                 Device device = await app.Data.GetDevice();
                 if (device == null)
                 {
-                    Device _device = await app.Data.SaveDevice(new Device
+                    device = await app.Data.SaveDevice(new Device
                         {
                             Id = GetMacAddress()
                         });
-                    device = _device;
                 }
 
                 app.UDID = device.Id;
@@ -89,9 +88,9 @@ namespace SELRITRO.Droid
 							if (app.User != null && app.PlayingStoryId > 0 && app.IsPlaying) {
 								StartActivity (typeof(StoryMainScreen));
 							} else {
-								// Dialog id 1 is the offline prompt built in OnCreateDialog; the
+								// LoadingQuitDialog is the offline prompt built in OnCreateDialog; the
 								// same id is used from OnDataNotFound.
-								ShowDialog (1);
+								ShowDialog (WelveVia.LoadingQuitDialog);
 							}
 							return;
 						}
@@ -126,7 +125,7 @@ namespace SELRITRO.Droid
                 {
                     Android.Util.Log.Debug("SELRITROLoading", "Error: " + e);
                     // The retry/quit prompt lets the user try the start-up again.
-                    ShowDialog(1);
+                    ShowDialog(WelveVia.LoadingQuitDialog);
                 }
         }
 
@@ -134,7 +133,7 @@ namespace SELRITRO.Droid
         {
             switch (id)
             {
-                case 1:
+                case WelveVia.LoadingQuitDialog:
                     {
                         // inflate the alert dialog with the custom layout you created
                         var content = LayoutInflater.Inflate(Resource.Layout.AlertOfflineLogin, null);
@@ -317,7 +316,7 @@ namespace SELRITRO.Droid
             }
             else
             {
-                ShowDialog(1);
+                ShowDialog(WelveVia.LoadingQuitDialog);
             }
         }
 

@@ -40,7 +40,7 @@ namespace SELRITRO.Droid
 			var txtEmailConfirm = FindViewById<TextView> (Resource.Id.txtEmailConfirm);
 			var txtPassword = FindViewById<TextView> (Resource.Id.txtPassword);
 			var forgotPassword = FindViewById<TextView> (Resource.Id.txtForgotPassword);
-			var LoginIndividual = FindViewById<Button> (Resource.Id.btnLogin);
+			var btnLogin = FindViewById<Button> (Resource.Id.btnLogin);
 			var BackButton = FindViewById<ImageView>(Resource.Id.bttnBack);
 
 			_loginHelper = new RegistrationLoginHelpers(app.Services, this.Resources.GetString(Resource.String.emailPasswordErrorMessage));
@@ -64,31 +64,31 @@ namespace SELRITRO.Droid
 
 			_loginHelper.ShowMainScreenHandler += async (sender, user) => 
 			{
-				var u = await app.Data.GetUser(user.Id);
-				if (u == null) 
+				var localUser = await app.Data.GetUser(user.Id);
+				if (localUser == null) 
 				{ 
-					u = new User(); 
+					localUser = new User(); 
 				}
 				
-				u.Id = user.Id;
-				u.Email = user.Email;
+				localUser.Id = user.Id;
+				localUser.Email = user.Email;
 				// The password is not stored locally; only the fields returned by sign-in are
 				// kept.
-				u.Password = string.Empty;
-				u.Expiration = user.Expiration;
-				u.State = (int)user.State;
-				u.ReceiveNewsletter = false;
-				u.IsLoggedIn = true;
-				u.LastUpdated = DateTime.Now;
-				u.IsSchool = false;
-				u.StudentBookmarks = user.StudentBookmarks;
+				localUser.Password = string.Empty;
+				localUser.Expiration = user.Expiration;
+				localUser.State = (int)user.State;
+				localUser.ReceiveNewsletter = false;
+				localUser.IsLoggedIn = true;
+				localUser.LastUpdated = DateTime.Now;
+				localUser.IsSchool = false;
+				localUser.StudentBookmarks = user.StudentBookmarks;
 
 				// Runs before UpdateUser, so the account saved with IsLoggedIn set is written
 				// after the other users are logged off.
 				await app.Data.LogoffUsers();
-				await app.Data.UpdateUser(u);
+				await app.Data.UpdateUser(localUser);
 
-				app.Init(u);
+				app.Init(localUser);
 
 				await app.Refresh();
 				
@@ -98,9 +98,9 @@ namespace SELRITRO.Droid
 				_progress.Dismiss();
 				_progress.Dispose();
 
-				Intent i = new Intent("com.welvevia.application-message");
-				i.PutExtra("message", "login");
-				Android.Support.V4.Content.LocalBroadcastManager.GetInstance(this).SendBroadcast(i);
+				Intent intent = new Intent("com.welvevia.application-message");
+				intent.PutExtra("message", "login");
+				Android.Support.V4.Content.LocalBroadcastManager.GetInstance(this).SendBroadcast(intent);
 
 				StartActivity (typeof(Main));
 				Finish ();
@@ -112,7 +112,7 @@ namespace SELRITRO.Droid
 				};
 			
 			rlContinueWithoutLoggin.Visibility = ViewStates.Visible;
-			forgotPassword.Click += (param0, param1) =>
+			forgotPassword.Click += (sender, e) =>
 				ShowDialog (3);
 
 			if (app.User != null) 
@@ -125,7 +125,7 @@ namespace SELRITRO.Droid
 			}
 			
 
-			LoginIndividual.Click += async (param0, param1) => {
+			btnLogin.Click += async (sender, e) => {
 
 					// When the online check fails, no validation or sign-in runs.
 					if(await app.CheckOnlineStatus(this))
@@ -159,9 +159,9 @@ namespace SELRITRO.Droid
 				
 				if (!string.IsNullOrEmpty(txtEmail.Text) && !string.IsNullOrEmpty(txtPassword.Text.Trim()))
 				{
-					this._progress.Show();
+					_progress.Show();
 					// 0 is passed unless app.IsNewDevice is set.
-					this._loginHelper.Login(txtEmail.Text, txtPassword.Text.Trim(), false, app.IsNewDevice ? app.User.Id : 0);
+					_loginHelper.Login(txtEmail.Text, txtPassword.Text.Trim(), false, app.IsNewDevice ? app.User.Id : 0);
 				} 
 				else 
 				{

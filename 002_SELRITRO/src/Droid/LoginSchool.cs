@@ -64,14 +64,14 @@ namespace SELRITRO.Droid
 			_btnSubmit = FindViewById<Button>(Resource.Id.btnSubmit);
 
 			ImageView btnBack = FindViewById<ImageView>(Resource.Id.btnBack);
-			FindViewById<TextView>(Resource.Id.textTermsOfUse).Click += (param0, param1) => { ShowDialog(3); };
+			FindViewById<TextView>(Resource.Id.textTermsOfUse).Click += (sender, e) => { ShowDialog(3); };
 			if (btnBack != null)
-				btnBack.Click += (param0, param1) => { StartActivity(typeof(RegistrtaionLogin)); };
+				btnBack.Click += (sender, e) => { StartActivity(typeof(RegistrtaionLogin)); };
 
 
-			_btnCountry.Click += async (param0, param1) =>
+			_btnCountry.Click += async (sender, e) =>
 			{
-				var x = await _app.CheckOnlineStatus(this);
+				await _app.CheckOnlineStatus(this);
 				if (_app.Countries != null && _app.Countries.Count != 1)
 				{
 					ResetInput(Reset.State);
@@ -84,10 +84,10 @@ namespace SELRITRO.Droid
 				}
 			};
 
-			_btnState.Click += async (param0, param1) =>
+			_btnState.Click += async (sender, e) =>
 			{
 
-				var x = await _app.CheckOnlineStatus(this);
+				await _app.CheckOnlineStatus(this);
 				ResetInput(Reset.School);
 
 				var searchActivity = new Intent(this, typeof(SchoolSearch));
@@ -98,9 +98,9 @@ namespace SELRITRO.Droid
 				StartActivity(searchActivity);
 			};
 
-			_btnSchool.Click += async (param0, param1) =>
+			_btnSchool.Click += async (sender, e) =>
 			{
-				var x = await _app.CheckOnlineStatus(this);
+				await _app.CheckOnlineStatus(this);
 				var searchActivity = new Intent(this, typeof(SchoolSearch));
 				searchActivity.PutExtra("ID", _txtId.Text);
 				searchActivity.PutExtra("Password", _txtPassword.Text.Trim());
@@ -110,9 +110,9 @@ namespace SELRITRO.Droid
 				StartActivity(searchActivity);
 			};
 
-			_btnSubmit.Click += async (param0, param1) =>
+			_btnSubmit.Click += async (sender, e) =>
 			{
-				var internet = await _app.CheckOnlineStatus(this);
+				await _app.CheckOnlineStatus(this);
 				var schoolItem = SchoolConverter.ConvertToSchool(_school);
 
 				_txtPassword.Text = _txtPassword.Text.Trim();

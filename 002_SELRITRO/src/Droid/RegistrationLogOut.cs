@@ -41,7 +41,7 @@ namespace SELRITRO.Droid
 			btnShowRegisterWeb.Click += (sender, e) => {
 				// Id 3 must match the case in OnCreateDialog; Android builds that dialog once and
 				// shows the same instance on later calls.
-				base.ShowDialog (3);
+				ShowDialog (3);
 			};
 
 		}

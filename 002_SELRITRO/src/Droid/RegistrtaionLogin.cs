@@ -42,15 +42,15 @@ namespace SELRITRO.Droid
             SetContentView(Resource.Layout.RegistrationIntro);
 
             TextView txtRegBtn = FindViewById<TextView>(Resource.Id.btnRegister);
-            Button  singInBtn = FindViewById<Button>(Resource.Id.btnSignIn);
-            Button singInBtnSchool = FindViewById<Button>(Resource.Id.btnSignInSchool);
-            Button _guestBtn = this.FindViewById<Button>(Resource.Id.btnGuest);
-            ImageView _imgLogo = this.FindViewById<ImageView>(Resource.Id.imgLogo);
+            Button  signInBtn = FindViewById<Button>(Resource.Id.btnSignIn);
+            Button signInSchoolBtn = FindViewById<Button>(Resource.Id.btnSignInSchool);
+            Button guestBtn = this.FindViewById<Button>(Resource.Id.btnGuest);
+            ImageView imgLogo = this.FindViewById<ImageView>(Resource.Id.imgLogo);
 
             // The logo view may be absent from the layout, so it is checked before use.
-            if (_imgLogo != null)
+            if (imgLogo != null)
             {
-                _imgLogo.Visibility = ViewStates.Invisible;
+                imgLogo.Visibility = ViewStates.Invisible;
             }
 
             txtRegBtn.Click += delegate
@@ -58,12 +58,12 @@ namespace SELRITRO.Droid
                 // Id 3 must match the case in OnCreateDialog.
                 ShowDialog(3);
             };
-            singInBtn.Click += delegate
+            signInBtn.Click += delegate
             {
                 StartActivity(typeof(LoginIndividual));
             };
 
-            singInBtnSchool.Click += delegate
+            signInSchoolBtn.Click += delegate
             {
                 StartActivity(typeof(LoginSchool));
             };
@@ -71,7 +71,7 @@ namespace SELRITRO.Droid
             // Clears notifications, then tells the playback service to clear the player, then
             // starts QuitWelveVia with ClearTop so that activities above it are removed from the
             // stack.
-            _guestBtn.Click += delegate
+            guestBtn.Click += delegate
             {
                 // Cancel all notifications
                 NotificationManager notificationManager = (NotificationManager) GetSystemService(Context.NotificationService);
@@ -97,7 +97,7 @@ namespace SELRITRO.Droid
         
         #endregion
 
-        #region Provite methods
+        #region Private methods
 
         /// <summary>
         /// Builds the sign-up dialog for id 3, the id the register button passes to ShowDialog; any

@@ -46,7 +46,7 @@ namespace SELRITRO.Droid
             ImageView btnBack = FindViewById<ImageView>(Resource.Id.btnBack);
 
             //* Add a listener for the list search txt box
-            _txtListSearch.TextChanged += (param0, param1) =>
+            _txtListSearch.TextChanged += (sender, e) =>
             {
                 try
                 {
@@ -114,14 +114,14 @@ namespace SELRITRO.Droid
                         intent.PutExtra("State", school.StateOrProvince);
                         // The school is converted with DAL.SchoolConverter and sent as a
                         // parcelable so the login screen receives the whole object.
-                        intent.PutExtra("School", (IParcelable)school);
+                        intent.PutExtra("School", school);
                         break;
                 }
                 StartActivity(intent);
             };
 
             if (btnBack != null)
-                btnBack.Click += (param0, param1) => { OnBackPressed(); };
+                btnBack.Click += (sender, e) => { OnBackPressed(); };
         }
 
         protected async override void OnResume()
@@ -135,9 +135,8 @@ namespace SELRITRO.Droid
             _country = Intent.GetStringExtra("Country");
             _region = Intent.GetStringExtra("State");
 
-            var txtTitle = FindViewById<TextView>(Resource.Id.txtTitle);
-            try { txtTitle.Text = _title; }
-            finally { if (txtTitle != null) txtTitle.Dispose(); }
+            using (var txtTitle = FindViewById<TextView>(Resource.Id.txtTitle))
+                txtTitle.Text = _title;
             switch (_title)
             {
                 case "Country":

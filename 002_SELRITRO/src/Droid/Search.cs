@@ -72,7 +72,7 @@ namespace SELRITRO.Droid
             // name becomes its query key.
             BindSpinner(_publisher, "provider", "Publisher");
 
-            btnSearch.Click += (param0, param1) =>
+            btnSearch.Click += (sender, e) =>
             {
                 AdvancedSearch();
             };

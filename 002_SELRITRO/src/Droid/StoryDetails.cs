@@ -201,7 +201,7 @@ namespace SELRITRO.Droid
             }
 
             // if not connected to the internet, disable the sliding function
-            if (!this._app.IsConnected)
+            if (!_app.IsConnected)
             {
                 SlidingMenu.IsSlidingEnabled = false;
             }

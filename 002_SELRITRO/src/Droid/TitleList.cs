@@ -42,7 +42,7 @@ namespace SELRITRO.Droid
       // requesting once it holds that many.
       _totalCount = playList.Station.Count;
 
-      LoadStories((object)playList.Stories);
+      LoadStories(playList.Stories);
     }
 
     /// <summary>
@@ -80,11 +80,11 @@ namespace SELRITRO.Droid
           _page++;
 
           // Page 1 starts at offset 50, page 2 at 100; the first page was fetched at offset 0.
-          var id = _page * PageSize;
+          var skip = _page * PageSize;
 
           await App.CheckOnlineStatus(this);
 
-          var playList = await App.Services.GetStationPlayList(App.User.Id, Station.Id, id, PageSize);
+          var playList = await App.Services.GetStationPlayList(App.User.Id, Station.Id, skip, PageSize);
 
           listAdapter.AddStories(playList.Stories);
 
