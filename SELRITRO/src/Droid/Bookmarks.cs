@@ -166,8 +166,8 @@ namespace SELRITRO.Droid
 
             switch (id)
             {
-                // DeleteBookmarkFavoritesDialog is the delete confirmation; the view is built once here and its
-                // buttons are wired to CancelDialog and DeleteDialog.
+                // DeleteBookmarkFavoritesDialog is the delete confirmation; the view is built once
+                // here and its buttons are wired to CancelDialog and DeleteDialog.
                 case WelveVia.DeleteBookmarkFavoritesDialog:
                     using(var builder = new AlertDialog.Builder(this)) {
                         using(var view = LayoutInflater.Inflate(Resource.Layout.BookmarkDelete, null)) {
